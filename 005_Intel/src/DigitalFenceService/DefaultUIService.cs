@@ -1,0 +1,290 @@
+using Intel.DigitalFence;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.ServiceModel;
+
+namespace Intel.DigitalFenceService
+{
+    public class DefaultUIService : IUIService
+    {
+        private ConfigurationProvider configurationProvider;
+        private INetwork network;
+        private ZoneEngine zoneEngine;
+        private static readonly List<IUICallback> subscribers = new List<IUICallback>();
+
+        public DefaultUIService(ConfigurationProvider provider, INetwork network, ZoneEngine zoneEngine)
+        {
+            this.configurationProvider = provider;
+            this.network = network;
+            this.zoneEngine = zoneEngine;
+        }
+
+        public List<WirelessData> GetWorkWirelessNetwork()
+        {
+            List<WirelessData> list = configurationProvider.GetWorkWirelessNetworks().OrderBy(x => x.Name).ToList();
+            return list;
+        }
+
+        /// <summary>
+        /// Gets collection of Home Networks.
+        /// </summary>
+        public List<WirelessData> GetHomeWirelessNetwork()
+        {
+            List<WirelessData> list = configurationProvider.GetHomeWirelessNetworks().OrderBy(x => x.Name).ToList();
+            return list;
+        }
+
+        public bool SetHomeWirelessNetwork(List<WirelessData> wirelessList)
+        {
+            try
+            {
+                if (wirelessList != null && configurationProvider.OnlySecureNetworksAllowed())
+                {
+                    var allowedAuthenticationAlgorithms = configurationProvider.GetAllowedAuthenticationAlgorithms();
+                    var allowedCipherAlgorithms = configurationProvider.GetAllowedCipherAlgorithms();
+
+                    foreach (WirelessData wirelessNetwork in wirelessList)
+                    {
+                        if (wirelessNetwork == null ||
+                            IsSSIDInBlackList(wirelessNetwork.SSID) ||
+                            !wirelessNetwork.IsSecure(allowedAuthenticationAlgorithms, allowedCipherAlgorithms))
+                        {
+                            return false;
+                        }
+                    }
+                }
+
+                configurationProvider.SetHomeWirelessNetworks(wirelessList);
+                return true;
+            }
+            catch (ConfigurationSourceException)
+            {
+                return false;
+            }
+        }
+
+        public DigitalFenceErrorCode AddHomeWirelessNetwork(WirelessData wirelessNetwork)
+        {
+            if (wirelessNetwork == null)
+            {
+                return DigitalFenceErrorCode.ERROR_INVALID_PARAMETER;
+            }
+            
+            if(string.IsNullOrEmpty(wirelessNetwork.SSID))
+            {
+                return DigitalFenceErrorCode.ERROR_INVALID_PARAMETER;
+            }
+
+            if (configurationProvider.OnlySecureNetworksAllowed())
+            {
+                if (IsSSIDInBlackList(wirelessNetwork.SSID))
+                {
+                    return DigitalFenceErrorCode.ERROR_IN_BLACKLIST;
+                }
+
+                if (!wirelessNetwork.IsSecure(
+                                configurationProvider.GetAllowedAuthenticationAlgorithms(),
+                                configurationProvider.GetAllowedCipherAlgorithms()))
+                {
+                    return DigitalFenceErrorCode.ERROR_INVALID_SECURITY;
+                }
+            }
+
+            configurationProvider.AddHomeWirelessNetwork(wirelessNetwork);
+            return DigitalFenceErrorCode.ERROR_SUCCESS;
+        }
+
+        public DigitalFenceErrorCode RemoveHomeWirelessNetwork(WirelessData wirelessNetwork)
+        {
+            if (wirelessNetwork == null)
+            {
+                return DigitalFenceErrorCode.ERROR_INVALID_PARAMETER;
+            }
+
+            if (string.IsNullOrEmpty(wirelessNetwork.SSID))
+            {
+                return DigitalFenceErrorCode.ERROR_INVALID_PARAMETER;
+            }
+
+            configurationProvider.RemoveHomeWirelessNetwork(wirelessNetwork);
+            return DigitalFenceErrorCode.ERROR_SUCCESS;
+        }
+
+        public WirelessData GetConnectedWirelessNetwork()
+        {
+            try
+            {
+                return network.GetCurrentWirelessNetwork();
+            }
+            catch (Exception)
+            {
+                return new WirelessData(string.Empty, string.Empty);
+            }
+        }
+
+        public bool IsCurrentNetworkAWorkNetwork()
+        {
+            try
+            {
+                if (configurationProvider.IsWorkZoneDetectionEnabled())
+                {
+                    WirelessData wirelessNetwork = network.GetCurrentWirelessNetwork();
+                    List<WirelessData> workWirelessList = GetWorkWirelessNetwork();
+                    var wirelessDataComparer = new WirelessDataComparer();
+                    bool result = workWirelessList.Contains(wirelessNetwork, (IEqualityComparer<WirelessData>)wirelessDataComparer);
+                    return result;
+
+                }
+                return false;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public bool IsSSIDInBlackList(string ssid)
+        {
+            List<string> list = configurationProvider.GetSSIDBlacklist();
+
+            bool isSSIDInBlackList = list.Contains(ssid);
+            return isSSIDInBlackList;
+        }
+
+        public static void NotifyConnectionChange(WirelessData wirelessNetwork)
+        {
+            subscribers.ToList().ForEach(
+                    callback =>
+                    {
+                        if (((ICommunicationObject) callback).State == CommunicationState.Opened)
+                        {
+                            callback.OnConnectionChanged(wirelessNetwork);
+                        }
+                        else
+                        {
+                            subscribers.Remove(callback);
+                        }
+                    });
+        }
+
+        public static void NotifyConfigurationChanged()
+        {
+            subscribers.ToList().ForEach(
+                callback =>
+                {
+                    if (( (ICommunicationObject) callback).State == CommunicationState.Opened)
+                    {
+                        callback.OnConfigurationChanged();
+                    }
+                    else
+                    {
+                        subscribers.Remove(callback);
+                    }
+                }
+                );
+        }
+
+        public bool Subscribe()
+        {
+            try
+            {
+                var callback = OperationContext.Current.GetCallbackChannel<IUICallback>();
+                if (!subscribers.Contains(callback))
+                {
+                    subscribers.Add(callback);
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public bool Unsubscribe()
+        {
+            try
+            {
+                var callback = OperationContext.Current.GetCallbackChannel<IUICallback>();
+                if (subscribers.Contains(callback))
+                {
+                    subscribers.Remove(callback);
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public bool IsHomeZoneDetectionEnabled()
+        {
+            try
+            {
+                bool isHomeZoneDetectionEnabled = configurationProvider.IsHomeZoneDetectionEnabled();
+                return isHomeZoneDetectionEnabled;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public List<EventLogEntry> GetEventsHistory()
+        {
+            EventViewReader eventViewer = new EventViewReader();
+            List<EventLogEntry> lst = new List<EventLogEntry>();
+            try
+            {
+                lst = eventViewer.GetRequiredAppLogs();
+                // O.K. we got all the events
+                return lst;
+            }
+            catch (Exception)
+            {
+            }
+            return lst;
+        }
+
+        public bool IsInSafeZone()
+        {
+            return zoneEngine.IsInSafeZone();
+        }
+
+        public ConfigurationData GetConfigurationData()
+        {
+            ConfigurationData configurationData = new ConfigurationData();
+            try
+            {
+                configurationData.PeriodicWakeEnabled = configurationProvider.IsPeriodicWakeEnabled();
+                configurationData.SleepDurationSeconds = configurationProvider.GetSleepDurationSeconds();
+
+                configurationData.WorkZoneDetectionEnabled = configurationProvider.IsWorkZoneDetectionEnabled();
+                configurationData.WiredNetworkAllowed = configurationProvider.IsWiredNetworkAllowed();
+                configurationData.HomeZoneDetectionEnabled = configurationProvider.IsHomeZoneDetectionEnabled();
+                configurationData.CheckDomainController = configurationProvider.IsDomainControllerEnabled();
+
+                configurationData.WorkNetworks = configurationProvider.GetWorkWirelessNetworks().OrderBy(x => x.Name).ToList();
+                configurationData.SecurityTypes = configurationProvider.GetAllowedAuthenticationAlgorithms().Select(i => (Dot11AuthenticationAlgorithm)i).ToList();
+                configurationData.EncryptionTypes = configurationProvider.GetAllowedCipherAlgorithms().Select(i => (Dot11CipherAlgorithm)i).ToList();
+                configurationData.NetworkNamesBlackList = configurationProvider.GetSSIDBlacklist().OrderBy(y => y.ToString()).ToList();
+
+                configurationData.CheckDomainSuffix = configurationProvider.CheckDomainSuffix();
+                configurationData.DomainSuffixes = configurationProvider.GetDomainSuffixList().OrderBy(y => y.ToString()).ToList();
+                configurationData.CheckDNSServers = configurationProvider.CheckDNSServers();
+                configurationData.DnsServers = configurationProvider.GetDNSServersList().OrderBy(y => y.ToString()).ToList();
+
+                configurationData.CheckIPSubnets = configurationProvider.CheckIPSubnets();
+                configurationData.IPSubnets = configurationProvider.GetIPSubnetsAsStringList().OrderBy(y => y.ToString()).ToList();
+            }
+            catch (Exception)
+            {
+
+            }
+            return configurationData;
+        }
+    }
+}
