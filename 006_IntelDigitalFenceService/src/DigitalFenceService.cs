@@ -1,0 +1,113 @@
+using System;
+using System.ServiceProcess;
+using System.Threading;
+using Intel.DigitalFence;
+
+namespace Intel.DigitalFenceService
+{
+    /// <summary>
+    /// The Digital Fence Windows service: serves the UI over a named pipe and tells it of
+    /// configuration and connection changes.
+    /// </summary>
+    public class DigitalFenceService : ServiceBase
+    {
+        private const string COMPANY_NAME = "Intel";
+        private const string PRODUCT_NAME = "Digital Fence";
+        private const int CONNECTION_CHECK_MILLISECONDS = 5000;
+
+        private ConfigurationProvider configurationProvider;
+        private ConnectionWatcher connectionWatcher;
+        private UICommunicationServiceWrapper communicationWrapper;
+
+        public DigitalFenceService()
+        {
+            ServiceName = "IntelDigitalFenceService";
+        }
+
+        public static void Main()
+        {
+            ServiceBase.Run(new DigitalFenceService());
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            configurationProvider = new ConfigurationProvider(new RegistryConfigurationSource(COMPANY_NAME, PRODUCT_NAME));
+            INetwork network = new Network();
+            ZoneEngine zoneEngine = new ZoneEngine(configurationProvider, network);
+
+            configurationProvider.ConfigurationChanged += OnConfigurationChanged;
+            connectionWatcher = new ConnectionWatcher(network, DefaultUIService.NotifyConnectionChange);
+            connectionWatcher.Start(CONNECTION_CHECK_MILLISECONDS);
+
+            communicationWrapper = new UICommunicationServiceWrapper(configurationProvider, network, zoneEngine);
+            communicationWrapper.Open();
+            Logger.WriteInformationToEventViewer("Digital Fence service started.");
+        }
+
+        protected override void OnStop()
+        {
+            configurationProvider.ConfigurationChanged -= OnConfigurationChanged;
+            connectionWatcher.Stop();
+            communicationWrapper.Close();
+            Logger.WriteInformationToEventViewer("Digital Fence service stopped.");
+        }
+
+        private static void OnConfigurationChanged(object sender, EventArgs e)
+        {
+            DefaultUIService.NotifyConfigurationChanged();
+            Logger.WriteInformationToEventViewer("Digital Fence configuration changed.", (int)EventLogEvents.ConfigurationChangedSuccessfully);
+        }
+    }
+
+    /// <summary>
+    /// Looks at the connected wireless network and reports it when it changed since the last look.
+    /// </summary>
+    class ConnectionWatcher
+    {
+        private readonly INetwork network;
+        private readonly Action<WirelessData> onChange;
+        private readonly WirelessDataComparer comparer = new WirelessDataComparer();
+        private WirelessData lastNetwork;
+        private Timer timer;
+
+        public ConnectionWatcher(INetwork network, Action<WirelessData> onChange)
+        {
+            this.network = network;
+            this.onChange = onChange;
+            this.lastNetwork = GetCurrentWirelessNetwork();
+        }
+
+        public void Start(int periodMilliseconds)
+        {
+            timer = new Timer(state => Check(), null, periodMilliseconds, periodMilliseconds);
+        }
+
+        public void Stop()
+        {
+            timer.Dispose();
+        }
+
+        public void Check()
+        {
+            WirelessData current = GetCurrentWirelessNetwork();
+            if (!comparer.Equals(current, lastNetwork))
+            {
+                lastNetwork = current;
+                onChange(current);
+            }
+        }
+
+        // Runs on a timer thread, where an exception would end the service: a failed query counts as not connected.
+        private WirelessData GetCurrentWirelessNetwork()
+        {
+            try
+            {
+                return network.GetCurrentWirelessNetwork();
+            }
+            catch (Exception)
+            {
+                return new WirelessData(string.Empty, string.Empty);
+            }
+        }
+    }
+}
