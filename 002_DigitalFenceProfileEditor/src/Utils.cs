@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Net;
-using SCSProfileEditorCommons;
+using ProfileEditorCommons;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Windows.Interop;

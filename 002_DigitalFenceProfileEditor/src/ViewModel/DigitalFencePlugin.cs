@@ -220,7 +220,7 @@ namespace DigitalFenceProfileEditor.ViewModel
             // are committed.
             this.IsProfileChanged = false;
 
-            return Utils.Serialize<Management>(this.pluginModel.Profile.Management);
+            return DigitalFenceProfileEditor.Utils.Serialize<Management>(this.pluginModel.Profile.Management);
         }
 
         /// <summary>
