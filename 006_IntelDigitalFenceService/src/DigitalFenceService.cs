@@ -36,7 +36,8 @@ namespace Intel.DigitalFenceService
             ZoneEngine zoneEngine = new ZoneEngine(configurationProvider, network);
 
             configurationProvider.ConfigurationChanged += OnConfigurationChanged;
-            connectionWatcher = new ConnectionWatcher(network, DefaultUIService.NotifyConnectionChange);
+            var uiService = new DefaultUIService(configurationProvider, network, zoneEngine);
+            connectionWatcher = new ConnectionWatcher(uiService.GetConnectedWirelessNetwork, DefaultUIService.NotifyConnectionChange);
             connectionWatcher.Start(CONNECTION_CHECK_MILLISECONDS);
 
             communicationWrapper = new UICommunicationServiceWrapper(configurationProvider, network, zoneEngine);
@@ -64,17 +65,18 @@ namespace Intel.DigitalFenceService
     /// </summary>
     class ConnectionWatcher
     {
-        private readonly INetwork network;
+        private readonly Func<WirelessData> currentNetwork;
         private readonly Action<WirelessData> onChange;
         private readonly WirelessDataComparer comparer = new WirelessDataComparer();
         private WirelessData lastNetwork;
         private Timer timer;
 
-        public ConnectionWatcher(INetwork network, Action<WirelessData> onChange)
+        /// <param name="currentNetwork">the connected network, never throwing (DefaultUIService.GetConnectedWirelessNetwork)</param>
+        public ConnectionWatcher(Func<WirelessData> currentNetwork, Action<WirelessData> onChange)
         {
-            this.network = network;
+            this.currentNetwork = currentNetwork;
             this.onChange = onChange;
-            this.lastNetwork = GetCurrentWirelessNetwork();
+            this.lastNetwork = currentNetwork();
         }
 
         public void Start(int periodMilliseconds)
@@ -89,24 +91,11 @@ namespace Intel.DigitalFenceService
 
         public void Check()
         {
-            WirelessData current = GetCurrentWirelessNetwork();
+            WirelessData current = currentNetwork();
             if (!comparer.Equals(current, lastNetwork))
             {
                 lastNetwork = current;
                 onChange(current);
-            }
-        }
-
-        // Runs on a timer thread, where an exception would end the service: a failed query counts as not connected.
-        private WirelessData GetCurrentWirelessNetwork()
-        {
-            try
-            {
-                return network.GetCurrentWirelessNetwork();
-            }
-            catch (Exception)
-            {
-                return new WirelessData(string.Empty, string.Empty);
             }
         }
     }

@@ -173,7 +173,7 @@ namespace DigitalFence.Tests
         public void ConnectionWatcher_ReportsOnlyChanges()
         {
             var reported = new List<WirelessData>();
-            var watcher = new ConnectionWatcher(new Network(), reported.Add);
+            var watcher = new ConnectionWatcher(service.GetConnectedWirelessNetwork, reported.Add);
 
             watcher.Check();
             Assert.Empty(reported);
