@@ -95,7 +95,14 @@ namespace Intel.DigitalFenceService
             if (!comparer.Equals(current, lastNetwork))
             {
                 lastNetwork = current;
-                onChange(current);
+                try
+                {
+                    onChange(current);
+                }
+                catch (Exception e)
+                {
+                    Logger.WriteErrorToEventViewer(e.ToString());
+                }
             }
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -22,7 +23,15 @@ namespace Intel.DigitalFenceService
 
         public bool IsInSafeZone()
         {
-            WirelessData wirelessNetwork = network.GetCurrentWirelessNetwork();
+            WirelessData wirelessNetwork;
+            try
+            {
+                wirelessNetwork = network.GetCurrentWirelessNetwork();
+            }
+            catch (Exception)
+            {
+                wirelessNetwork = new WirelessData(string.Empty, string.Empty);
+            }
             var comparer = new WirelessDataComparer();
 
             if (configurationProvider.IsWorkZoneDetectionEnabled())

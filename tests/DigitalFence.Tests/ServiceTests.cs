@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -164,9 +165,22 @@ namespace DigitalFence.Tests
             provider.SetIPSubnetsList(false, new List<Subnet> { new Subnet(wiredAddress, IPAddress.Parse("255.255.255.255")) });
 
             Assert.True(service.IsInSafeZone());
+            // A failed Wi-Fi read (the WLAN service not running) counts as no wireless network.
+            INetwork noWlan = new WlanServiceNotActive();
+            var wiredOnly = new DefaultUIService(provider, noWlan, new ZoneEngine(provider, noWlan));
+            Assert.True(wiredOnly.IsInSafeZone());
 
             provider.SetIPSubnetsList(false, new List<Subnet> { new Subnet(IPAddress.Parse("198.51.100.0"), IPAddress.Parse("255.255.255.0")) });
             Assert.False(service.IsInSafeZone());
+            Assert.False(wiredOnly.IsInSafeZone());
+        }
+
+        private class WlanServiceNotActive : INetwork
+        {
+            public WirelessData GetCurrentWirelessNetwork()
+            {
+                throw new Win32Exception(1062);
+            }
         }
 
         [Fact]

@@ -39,8 +39,8 @@ namespace ProfileEditorDLL.ViewModels {
             get {
                 return new RelayCommand(x => {
                     var args = x as NavigatingCancelEventArgs;
-                    args.Cancel = true;
                     if (args == null || args.Uri == this.CurrentUri) return;
+                    args.Cancel = true;
                     var uri = new Uri(args.Uri.AbsoluteUri);
                     // Links that are not files open through the shell, outside the help window.
                     if (!uri.IsFile) {
