@@ -44,34 +44,34 @@ namespace Intel.DigitalFence
         }
 
         public bool IsPeriodicWakeEnabled() { return GetFlag(PERIODIC_WAKE); }
-        public void SetPeriodicWakeEnabled(bool value, bool notify) { SetNumber(PERIODIC_WAKE, value ? 1 : 0, notify); }
+        public void SetPeriodicWakeEnabled(bool value, bool notify) { SetFlag(PERIODIC_WAKE, value, notify); }
 
         public int GetSleepDurationSeconds() { return source.GetNumber(SLEEP_DURATION); }
         public void SetSleepDurationSeconds(int value, bool notify) { SetNumber(SLEEP_DURATION, value, notify); }
 
         public bool OnlySecureNetworksAllowed() { return GetFlag(ONLY_SECURE_NETWORKS); }
-        public void SetOnlySecureNetworksAllowed(bool value, bool notify) { SetNumber(ONLY_SECURE_NETWORKS, value ? 1 : 0, notify); }
+        public void SetOnlySecureNetworksAllowed(bool value, bool notify) { SetFlag(ONLY_SECURE_NETWORKS, value, notify); }
 
         public bool IsWiredNetworkAllowed() { return GetFlag(WIRED_NETWORK); }
-        public void SetWiredNetworkAllowed(bool value, bool notify) { SetNumber(WIRED_NETWORK, value ? 1 : 0, notify); }
+        public void SetWiredNetworkAllowed(bool value, bool notify) { SetFlag(WIRED_NETWORK, value, notify); }
 
         public bool IsDomainControllerEnabled() { return GetFlag(DOMAIN_CONTROLLER); }
-        public void SetDomainControllerEnabled(bool value, bool notify) { SetNumber(DOMAIN_CONTROLLER, value ? 1 : 0, notify); }
+        public void SetDomainControllerEnabled(bool value, bool notify) { SetFlag(DOMAIN_CONTROLLER, value, notify); }
 
         public bool IsHomeZoneDetectionEnabled() { return GetFlag(HOME_ZONE); }
-        public void SetHomeZoneDetectionEnabled(bool value, bool notify) { SetNumber(HOME_ZONE, value ? 1 : 0, notify); }
+        public void SetHomeZoneDetectionEnabled(bool value, bool notify) { SetFlag(HOME_ZONE, value, notify); }
 
         public bool IsWorkZoneDetectionEnabled() { return GetFlag(WORK_ZONE); }
-        public void SetWorkZoneDetectionEnabled(bool value, bool notify) { SetNumber(WORK_ZONE, value ? 1 : 0, notify); }
+        public void SetWorkZoneDetectionEnabled(bool value, bool notify) { SetFlag(WORK_ZONE, value, notify); }
 
         public bool CheckDNSServers() { return GetFlag(CHECK_DNS_SERVERS); }
-        public void SetIsCheckDNSServersEnabled(bool value, bool notify) { SetNumber(CHECK_DNS_SERVERS, value ? 1 : 0, notify); }
+        public void SetIsCheckDNSServersEnabled(bool value, bool notify) { SetFlag(CHECK_DNS_SERVERS, value, notify); }
 
         public bool CheckDomainSuffix() { return GetFlag(CHECK_DOMAIN_SUFFIX); }
-        public void SetIsCheckDomainSuffixEnabled(bool value, bool notify) { SetNumber(CHECK_DOMAIN_SUFFIX, value ? 1 : 0, notify); }
+        public void SetIsCheckDomainSuffixEnabled(bool value, bool notify) { SetFlag(CHECK_DOMAIN_SUFFIX, value, notify); }
 
         public bool CheckIPSubnets() { return GetFlag(CHECK_IP_SUBNETS); }
-        public void SetIsCheckIPSubnetsEnabled(bool value, bool notify) { SetNumber(CHECK_IP_SUBNETS, value ? 1 : 0, notify); }
+        public void SetIsCheckIPSubnetsEnabled(bool value, bool notify) { SetFlag(CHECK_IP_SUBNETS, value, notify); }
 
         public List<int> GetAllowedAuthenticationAlgorithms() { return source.GetList(AUTHENTICATION_ALGORITHMS).Select(int.Parse).ToList(); }
         public void SetAllowedAuthenticationAlgorithms(List<int> values) { SetList(AUTHENTICATION_ALGORITHMS, values.Select(v => v.ToString()), true); }
@@ -124,6 +124,11 @@ namespace Intel.DigitalFence
         private bool GetFlag(string name)
         {
             return source.GetNumber(name) != 0;
+        }
+
+        private void SetFlag(string name, bool value, bool notify)
+        {
+            SetNumber(name, value ? 1 : 0, notify);
         }
 
         private void SetNumber(string name, int value, bool notify)
