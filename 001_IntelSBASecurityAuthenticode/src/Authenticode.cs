@@ -113,10 +113,9 @@ namespace Intel.SBA.Security.Authenticode
                 // method to free.
                 if (WTD_CHOICE_FILE == DwUnionChoice)
                 {
-                    WINTRUST_FILE_INFO info = new WINTRUST_FILE_INFO();
                     // Reads the native copy back so its own allocations can be released before the
                     // block itself is freed.
-                    Marshal.PtrToStructure(PFile, info);
+                    WINTRUST_FILE_INFO info = (WINTRUST_FILE_INFO)Marshal.PtrToStructure(PFile, typeof(WINTRUST_FILE_INFO));
                     info.Dispose();
                     Marshal.DestroyStructure(PFile, typeof(WINTRUST_FILE_INFO));
                     Marshal.FreeHGlobal(PFile);
@@ -178,6 +177,7 @@ namespace Intel.SBA.Security.Authenticode
             var fileNeedsVerification = Environment.ExpandEnvironmentVariables(fileName);
 
             IntPtr pgActionID = IntPtr.Zero, ptrWvtData = IntPtr.Zero;
+            var wvtData = new WINTRUST_DATA();
 
             try
             {
@@ -192,7 +192,7 @@ namespace Intel.SBA.Security.Authenticode
                     CbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_FILE_INFO))
                 };
 
-                var wvtData = new WINTRUST_DATA
+                wvtData = new WINTRUST_DATA
                 {
                     CbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_DATA)),
                     DwProvFlags = WTD_REVOCATION_CHECK_CHAIN | WTD_CACHE_ONLY_URL_RETRIEVAL,
@@ -228,9 +228,9 @@ namespace Intel.SBA.Security.Authenticode
             }
             finally
             {
-                // Only the Guid buffer and the outer structure are freed here; the PFile block
-                // allocated inside the structure is released by WINTRUST_DATA.Dispose, which this
-                // method never calls.
+                // The PFile block allocated inside the structure is released by
+                // WINTRUST_DATA.Dispose, then the Guid buffer and the outer structure.
+                wvtData.Dispose();
                 if (IntPtr.Zero != pgActionID)
                     Marshal.FreeHGlobal(pgActionID);
                 if (IntPtr.Zero != ptrWvtData)
@@ -318,11 +318,11 @@ namespace Intel.SBA.Security.Authenticode
 
             if (!success)
             {
-                // On a partial chain the chain object is replaced but never rebuilt, so the new
-                // object has no elements and the root lookup below falls into the catch.
+                // On a partial chain the chain is built again in the current user context.
                 if (x509Chain.ChainStatus.Any((status) => status.Status == X509ChainStatusFlags.PartialChain))
                 {
                     x509Chain = new X509Chain(false) { ChainPolicy = { RevocationMode = X509RevocationMode.NoCheck } };
+                    success = x509Chain.Build(cert);
                 }
             }
 

@@ -49,8 +49,11 @@ namespace Intel.SBA.Security.Authenticode
                         if (assemblyCatalog.Parts.Count() > 0) // no support for export only plugins
                             _aggregateCatalog.Catalogs.Add(assemblyCatalog);
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        // The plugin is left out; the caller learns why through OnError.
+                        if (OnError != null)
+                            OnError(assemblyFile, e.Message);
                     }
                 }
             }

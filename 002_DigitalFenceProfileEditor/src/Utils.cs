@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Drawing;
+using System.Runtime.InteropServices;
 
 namespace DigitalFenceProfileEditor
 {
@@ -61,14 +62,19 @@ namespace DigitalFenceProfileEditor
 
         }
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public static ImageSource IconToBitmap(Icon icon)
         {
             Bitmap bitmap = icon.ToBitmap();
-            // GetHbitmap creates a GDI handle that is not released here, and the Bitmap is not
-            // disposed.
+            // GetHbitmap creates a GDI handle; the image source copies its pixels, so the handle
+            // and the Bitmap are released right after.
             IntPtr hBitmap = bitmap.GetHbitmap();
 
             ImageSource wpfBitmap = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
+            bitmap.Dispose();
 
             return wpfBitmap;
    

@@ -59,9 +59,8 @@ namespace Intel.DigitalFenceUI
                     arg.EventRecord.ProviderName.Contains(EVENT_LOG_SOURCE) && 
                     arg.EventRecord.Level == (byte) StandardEventLevel.Informational)
                 {
-                    // RefreshLogsList moves the work to the UI thread, so calling it from here is
-                    // allowed.
-                    RefreshLogsList();
+                    // The refresh and its error handling run on the UI thread.
+                    Dispatcher.BeginInvoke(new Action(RefreshLogsList));
                 }
             }
             catch (Exception) { }
@@ -160,7 +159,10 @@ namespace Intel.DigitalFenceUI
           // The proxy must exist before the watcher starts, because its events refresh through the
           // proxy.
           OpenCommunicationChannel();
-          StartEventLogWatcher();
+          if (proxy != null)
+          {
+              StartEventLogWatcher();
+          }
         }
 
         [Conditional("DEBUG")]
@@ -185,6 +187,12 @@ namespace Intel.DigitalFenceUI
 
         void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // The watcher's thread would otherwise keep calling into the closed window.
+            if (eventLogWatcher != null)
+            {
+                eventLogWatcher.Enabled = false;
+                eventLogWatcher.Dispose();
+            }
         }
 
         private void ViewEventHistory_Click(object sender, RoutedEventArgs e)
@@ -245,10 +253,8 @@ namespace Intel.DigitalFenceUI
         {
             try
             {
-                // Sets the grid data on the UI thread, because EventRead calls this from the
-                // watcher's thread.
-                dataGridLogs.Dispatcher.BeginInvoke(new Action(() =>
-                    dataGridLogs.DataContext = proxy.GetEventsHistory()));
+                // Runs on the UI thread: EventRead dispatches it from the watcher's thread.
+                dataGridLogs.DataContext = proxy.GetEventsHistory();
             }
             catch (UIChannelException e)
             {

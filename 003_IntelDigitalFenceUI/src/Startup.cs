@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Runtime.InteropServices;
@@ -24,7 +25,7 @@ namespace Intel.DigitalFenceUI
         [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
         public static void Main()
         {
-            string guid = Assembly.GetExecutingAssembly().GetType().GUID.ToString();
+            string guid = typeof(Startup).GUID.ToString();
             Mutex mtx = new Mutex(false, "Global\\" + guid);
             try
             {
@@ -47,7 +48,8 @@ namespace Intel.DigitalFenceUI
         private static Boolean BringExecutingAppToFront()
         {
             string appName = Assembly.GetExecutingAssembly().GetName().Name;
-            Process[] processes = Process.GetProcessesByName(appName);
+            int currentId = Process.GetCurrentProcess().Id;
+            Process[] processes = Process.GetProcessesByName(appName).Where(p => p.Id != currentId).ToArray();
             if (processes.Length > 0)
             {
                 IntPtr hWnd = processes[0].MainWindowHandle;

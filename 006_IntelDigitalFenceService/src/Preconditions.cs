@@ -274,7 +274,8 @@ namespace Intel.DigitalFenceService
                 }
                 catch (Exception)
                 {
-                    ;
+                    // A failed or late stop or start reaches the caller.
+                    throw;
                 }
             }
         }
@@ -586,7 +587,7 @@ namespace Intel.DigitalFenceService
         private void BackUpRestoreReg(bool backRes)
         {
             string execPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string finalCmdParams = backRes ? "R" : "B";
+            string finalCmdParams = backRes ? "B" : "R";
             try
             {
                 IShell shell = new Shell();

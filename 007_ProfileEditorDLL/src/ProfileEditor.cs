@@ -7,6 +7,7 @@ using System.Windows;
 using System.Xml;
 using System.IO;
 using UseEmbeddedAsseblies;
+using Intel.SCSUICommons.Controls;
 using System.Windows.Interop;
 
 using ProfileEditorCommons;
@@ -59,7 +60,7 @@ namespace ProfileEditorDLL
 
         if (File.Exists(recentFilesFileLocation))
         {
-          using (FileStream fileStream = new FileStream(recentFilesFileLocation, FileMode.Open))
+          using (FileStream fileStream = new FileStream(recentFilesFileLocation, FileMode.Open, FileAccess.Read))
           {
             RecentFiles.Deserialize(fileStream);
           }
@@ -119,6 +120,7 @@ namespace ProfileEditorDLL
       helper.Owner = ownerHandle;
       var dialogResult = wrapperView.ShowDialog();
       wrapperView.Content = null; // to call the unloaded method
+      ViewModelEventAggregator.OnShowModal -= wrapper.OnShowModal;
       return dialogResult.GetValueOrDefault() && dialogResult == true ? wrapper.Profile : null;
     }
 
@@ -133,6 +135,7 @@ namespace ProfileEditorDLL
       helper.Owner = ownerHandle;
       var dialogResult = wrapperView.ShowDialog();
       wrapperView.Content = null; // to call the unloaded method
+      ViewModelEventAggregator.OnShowModal -= wrapper.OnShowModal;
       return dialogResult.GetValueOrDefault() && dialogResult == true ? wrapper.Profile : null;
     }
 
@@ -196,7 +199,8 @@ namespace ProfileEditorDLL
 
     /// <summary>
     /// Shows a modal with the given text, then starts the work without waiting for it. The modal is
-    /// hidden whether the work ends normally or throws.
+    /// hidden whether the work ends normally or throws; an exception from the work is shown in an
+    /// error box.
     /// </summary>
     internal void RunInBGThread(string modalText, ThreadStart action)
     {
@@ -214,6 +218,9 @@ namespace ProfileEditorDLL
         {
           ViewModelEventAggregator.ShowModal(false, "");
           OnExceptionOccured(ex);
+          // No caller waits for this thread, so the error is shown from here.
+          string msg = string.IsNullOrEmpty(ex.Message) ? Properties.Resources.UnknownError : ex.Message;
+          Application.Current.Dispatcher.Invoke(new Action(() => MessageBoxView.Error(Properties.Resources.MessageBoxTitle, msg, false)));
         }
       });
 

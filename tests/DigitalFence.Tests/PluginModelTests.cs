@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Schema;
 using DigitalFenceProfileEditor;
@@ -210,6 +211,27 @@ namespace DigitalFence.Tests
             selection.RemoveButtonCommand.Execute(null);
             Assert.Equal(new[] { 7 }, numbers);
             Assert.Contains("WPA", selection.Source);
+        }
+
+        [Fact]
+        public void SubnetDialog_EditsInPlaceAddsOnTopAndDropsDuplicates()
+        {
+            var office = new Subnet { NetworkAddress = "10.0.0.0", Mask = "255.0.0.0" };
+            var lab = new Subnet { NetworkAddress = "192.168.1.0", Mask = "255.255.255.0" };
+            var subnets = new ObservableCollection<Subnet> { office, lab };
+            DigitalFencePluginModel.IsProfileChanged = false;
+
+            new IPSubnetsInputControlViewModel { SubnetsList = subnets, CandidateSubnet = office, NetworkAddress = "10.1.0.0", Mask = "255.255.0.0" }.OKButtonCommand.Execute(null);
+            Assert.Equal(new[] { "10.1.0.0", "192.168.1.0" }, subnets.Select(s => s.NetworkAddress));
+            Assert.Equal("255.255.0.0", office.Mask);
+            Assert.True(DigitalFencePluginModel.IsProfileChanged);
+
+            new IPSubnetsInputControlViewModel { SubnetsList = subnets, CandidateSubnet = office, NetworkAddress = "192.168.1.0", Mask = "255.255.255.0" }.OKButtonCommand.Execute(null);
+            Assert.Equal("10.1.0.0", office.NetworkAddress);
+
+            new IPSubnetsInputControlViewModel { SubnetsList = subnets, CandidateSubnet = new Subnet(), NetworkAddress = "172.16.0.0", Mask = "255.240.0.0" }.OKButtonCommand.Execute(null);
+            new IPSubnetsInputControlViewModel { SubnetsList = subnets, CandidateSubnet = new Subnet(), NetworkAddress = "172.16.0.0", Mask = "255.240.0.0" }.OKButtonCommand.Execute(null);
+            Assert.Equal(new[] { "172.16.0.0", "10.1.0.0", "192.168.1.0" }, subnets.Select(s => s.NetworkAddress));
         }
     }
 }

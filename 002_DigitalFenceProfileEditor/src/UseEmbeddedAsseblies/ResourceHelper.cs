@@ -42,19 +42,21 @@ namespace UseEmbeddedAsseblies
             {
                 String dllName = y.Name.Split(',')[0] + ".dll";
 
-                Stream s =
-                    Assembly.GetExecutingAssembly().GetManifestResourceStream(string.Format("{0}.Resources.{1}", assemblyNamespace, dllName));
-                if (s == null)
+                using (Stream s =
+                    Assembly.GetExecutingAssembly().GetManifestResourceStream(string.Format("{0}.Resources.{1}", assemblyNamespace, dllName)))
                 {
-                    // Returning null lets the runtime go on to other handlers or report the load
-                    // failure.
-                    return null;
-                }
+                    if (s == null)
+                    {
+                        // Returning null lets the runtime go on to other handlers or report the load
+                        // failure.
+                        return null;
+                    }
 
-                // The whole resource is read in one call, so its length must fit in an int.
-                var block = new byte[s.Length];
-                s.Read(block, 0, (int)s.Length);
-                return Assembly.Load(block);
+                    // The whole resource is read in one call, so its length must fit in an int.
+                    var block = new byte[s.Length];
+                    s.Read(block, 0, (int)s.Length);
+                    return Assembly.Load(block);
+                }
             };
         }
 
@@ -70,41 +72,49 @@ namespace UseEmbeddedAsseblies
             // IOException one or every path error would be reported as CanNotWriteFile.
             try
             {
-                var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource);
-                if (stream == null)
+                using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
                 {
-                    throw (new ExtractResultException(ExtractResult.ResourceNotFound));
-                }
-
-                // Now we have the stream, let's make sure that we have enough space:
-                try
-                {
-                    string driveName = Path.GetPathRoot(full_path);
-                    // Path.GetPathRoot gives a root like "C:\", which matches DriveInfo.Name; for
-                    // a relative or UNC path First throws and the free space check is skipped.
-                    DriveInfo targetDrive = DriveInfo.GetDrives().Where(d => d.Name == driveName).First();
-
-                    if (targetDrive.AvailableFreeSpace < stream.Length)
+                    if (stream == null)
                     {
-                        throw new ExtractResultException(ExtractResult.DiskFull);
+                        throw (new ExtractResultException(ExtractResult.ResourceNotFound));
                     }
-                }
-                catch (ExtractResultException)
-                {
-                    // Rethrow the DiskFull result so the catch-all below does not swallow it.
-                    throw;
-                }
-                catch
-                {
-                    // Bah.. exception has occured, how very sad. Let's just hope it will work out anyways.
-                }
 
-                var writer = new byte[stream.Length];
-                stream.Read(writer, 0, (int)stream.Length);
-                File.WriteAllBytes(full_path, writer);
+                    // Now we have the stream, let's make sure that we have enough space:
+                    try
+                    {
+                        string driveName = Path.GetPathRoot(full_path);
+                        // Path.GetPathRoot gives a root like "C:\", which matches DriveInfo.Name; for
+                        // a relative or UNC path First throws and the free space check is skipped.
+                        DriveInfo targetDrive = DriveInfo.GetDrives().Where(d => d.Name == driveName).First();
 
-                // mark file as hidden
-                File.SetAttributes(full_path, FileAttributes.Hidden);
+                        if (targetDrive.AvailableFreeSpace < stream.Length)
+                        {
+                            throw new ExtractResultException(ExtractResult.DiskFull);
+                        }
+                    }
+                    catch (ExtractResultException)
+                    {
+                        // Rethrow the DiskFull result so the catch-all below does not swallow it.
+                        throw;
+                    }
+                    catch
+                    {
+                        // Bah.. exception has occured, how very sad. Let's just hope it will work out anyways.
+                    }
+
+                    var writer = new byte[stream.Length];
+                    stream.Read(writer, 0, (int)stream.Length);
+                    // A hidden file left by an earlier extraction cannot be written over, so it is
+                    // made normal first.
+                    if (File.Exists(full_path))
+                    {
+                        File.SetAttributes(full_path, FileAttributes.Normal);
+                    }
+                    File.WriteAllBytes(full_path, writer);
+
+                    // mark file as hidden
+                    File.SetAttributes(full_path, FileAttributes.Hidden);
+                }
             }
             catch (PathTooLongException e)
             {

@@ -332,8 +332,8 @@ namespace DigitalFenceProfileEditor.ViewModel
                 }
                 catch
                 {
-                    // 900 is the fallback returned when the chain cannot be read.
-                    return 900;
+                    // 15 minutes is the fallback returned when the chain cannot be read.
+                    return 15;
                 }
             }
 

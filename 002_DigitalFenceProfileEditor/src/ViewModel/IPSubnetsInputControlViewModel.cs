@@ -40,19 +40,21 @@ namespace DigitalFenceProfileEditor.ViewModel
             {
                 return new RelayCommand(x => 
                 {
-                    // The candidate is written before the duplicate check, so on edit the existing
-                    // entry already carries the new values even when no insert follows.
-                    this.CandidateSubnet.Mask = this.Mask;
-                    this.CandidateSubnet.NetworkAddress = this.NetworkAddress;
-                    // Looks for any entry with the same mask and address; on edit this finds the
-                    // candidate itself, which keeps it from being inserted twice.
+                    // Looks for any entry with the same mask and address before the candidate is
+                    // written, so an edit that leaves the values unchanged finds the candidate itself.
                     var currentSubnet = this.SubnetsList.Where(wd => wd.Mask == this.Mask && wd.NetworkAddress == this.NetworkAddress).FirstOrDefault();
 
-                    // Inserts only a new, non-duplicate subnet at the top of the list; an exact
-                    // duplicate of an existing entry is silently dropped.
-                    if (currentSubnet == null && !this.SubnetsList.Contains(this.CandidateSubnet))
+                    // Only values that no entry holds yet are written; a new subnet is inserted at
+                    // the top of the list, an edited one changes in place. An exact duplicate of an
+                    // existing entry is silently dropped.
+                    if (currentSubnet == null)
                     {
-                        SubnetsList.Insert(0, this.CandidateSubnet);
+                        this.CandidateSubnet.Mask = this.Mask;
+                        this.CandidateSubnet.NetworkAddress = this.NetworkAddress;
+                        if (!this.SubnetsList.Contains(this.CandidateSubnet))
+                        {
+                            SubnetsList.Insert(0, this.CandidateSubnet);
+                        }
                         DigitalFencePluginModel.IsProfileChanged = true;
                     }
                     // Fields are cleared so a reused dialog model starts empty.

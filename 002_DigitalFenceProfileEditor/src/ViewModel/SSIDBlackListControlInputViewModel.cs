@@ -28,8 +28,9 @@ namespace DigitalFenceProfileEditor.ViewModel
         public override bool IsValidInput()
         {
             // A non-blank SSID of at most 32 characters passes; length is counted in UTF-16
-            // characters, not bytes.
-            return !this.input.IsNullOrEmptyOrWhiteSpace() && this.input.Length <= MaxSSIDLength;
+            // characters, not bytes. The list is stored joined by '|', so an SSID holding it is
+            // refused.
+            return !this.input.IsNullOrEmptyOrWhiteSpace() && this.input.Length <= MaxSSIDLength && !this.input.Contains("|");
         }
     }
 }

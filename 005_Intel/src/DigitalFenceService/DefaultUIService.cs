@@ -155,7 +155,11 @@ namespace Intel.DigitalFenceService
 
         public static void NotifyConnectionChange(WirelessData wirelessNetwork)
         {
-            subscribers.ToList().ForEach(
+            // The list is shared by every session and the connection watch, so each use of it
+            // holds its lock.
+            List<IUICallback> callbacks;
+            lock (subscribers) { callbacks = subscribers.ToList(); }
+            callbacks.ForEach(
                     callback =>
                     {
                         if (((ICommunicationObject) callback).State == CommunicationState.Opened)
@@ -164,14 +168,16 @@ namespace Intel.DigitalFenceService
                         }
                         else
                         {
-                            subscribers.Remove(callback);
+                            lock (subscribers) { subscribers.Remove(callback); }
                         }
                     });
         }
 
         public static void NotifyConfigurationChanged()
         {
-            subscribers.ToList().ForEach(
+            List<IUICallback> callbacks;
+            lock (subscribers) { callbacks = subscribers.ToList(); }
+            callbacks.ForEach(
                 callback =>
                 {
                     if (( (ICommunicationObject) callback).State == CommunicationState.Opened)
@@ -180,7 +186,7 @@ namespace Intel.DigitalFenceService
                     }
                     else
                     {
-                        subscribers.Remove(callback);
+                        lock (subscribers) { subscribers.Remove(callback); }
                     }
                 }
                 );
@@ -191,9 +197,12 @@ namespace Intel.DigitalFenceService
             try
             {
                 var callback = OperationContext.Current.GetCallbackChannel<IUICallback>();
-                if (!subscribers.Contains(callback))
+                lock (subscribers)
                 {
-                    subscribers.Add(callback);
+                    if (!subscribers.Contains(callback))
+                    {
+                        subscribers.Add(callback);
+                    }
                 }
                 return true;
             }
@@ -208,9 +217,12 @@ namespace Intel.DigitalFenceService
             try
             {
                 var callback = OperationContext.Current.GetCallbackChannel<IUICallback>();
-                if (subscribers.Contains(callback))
+                lock (subscribers)
                 {
-                    subscribers.Remove(callback);
+                    if (subscribers.Contains(callback))
+                    {
+                        subscribers.Remove(callback);
+                    }
                 }
                 return true;
             }

@@ -39,7 +39,7 @@ namespace ProfileEditorDLL.Models
         {
             // Falls back to the Plugins folder beside the entry assembly when FolderPath is unset.
             string folderPath = string.IsNullOrEmpty(FolderPath) ? Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Plugins") : FolderPath;
-            string assemblyName = args.Name.Substring(0, args.Name.IndexOf(',')) + ".dll";
+            string assemblyName = args.Name.Split(',')[0] + ".dll";
             string assemblyPath = Path.Combine(folderPath, assemblyName);  
 
             if (File.Exists(assemblyPath))

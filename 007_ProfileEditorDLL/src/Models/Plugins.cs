@@ -63,7 +63,11 @@ namespace ProfileEditorDLL.Models
                         }
                         else
                         {
-                            RemovePlugins(loadedPlugin.DllPath); // remove folder
+                            // The new entry is not listed, so it is released here: an equal
+                            // plugin is listed and RemovePlugins would remove that one too.
+                            loadedPlugin.Deinit();
+                            Directory.Delete(Path.GetDirectoryName(loadedPlugin.DllPath), true); // remove folder
+                            AppDomain.Unload(loadedPlugin.Domain);
                             continue;
                         }
                         
@@ -384,10 +388,10 @@ namespace ProfileEditorDLL.Models
             // Static fields are per domain, so this governs resolution in the current domain.
             AssemblyLoader.FolderPath = Path.GetDirectoryName(pathToDll);
 
-            Assembly assembly = loader.GetAssembly(pathToDll);
             Type interfaceType = null;
             try
             {
+                Assembly assembly = loader.GetAssembly(pathToDll);
                 Type[] tmp = assembly.GetTypes();
 
                 // The first type implementing the interface is taken. Type order is not defined,
@@ -403,8 +407,11 @@ namespace ProfileEditorDLL.Models
                 if (interfaceType != null)
                     throw exc;
             }
-            
-            AppDomain.CurrentDomain.AssemblyResolve -= AssemblyLoader.resolve;
+            finally
+            {
+                // Unhooked on failure too, so a failed plugin leaves no handler behind.
+                AppDomain.CurrentDomain.AssemblyResolve -= AssemblyLoader.resolve;
+            }
 
             if (interfaceType == null)
             {
@@ -426,10 +433,16 @@ namespace ProfileEditorDLL.Models
 
             AssemblyLoader.FolderPath = Path.GetDirectoryName(path);
 
-            // A reflection-only load runs no plugin code. It is used only for the signature check.
-            Assembly assembly = loader.GetReflectionOnlyAssembly(path);
-
-            AppDomain.CurrentDomain.AssemblyResolve -= AssemblyLoader.resolve;
+            Assembly assembly;
+            try
+            {
+                // A reflection-only load runs no plugin code. It is used only for the signature check.
+                assembly = loader.GetReflectionOnlyAssembly(path);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.AssemblyResolve -= AssemblyLoader.resolve;
+            }
 
 
             safeCode.ValidateReferencedAssembliesSignature(assembly, Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), 0, path, false);

@@ -26,15 +26,17 @@ namespace UseEmbeddedAsseblies
           // Only the part before the first comma is kept, so it maps to the resource
           // "<namespace>.Resources.one.dll".
           string dllName = y.Name.Split(',')[0] + ".dll";
-          Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(string.Format("{0}.Resources.{1}", assemblyNamespace, dllName));
-          if (stream == null)
+          using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(string.Format("{0}.Resources.{1}", assemblyNamespace, dllName)))
           {
-            return null;
-          }
+            if (stream == null)
+            {
+              return null;
+            }
 
-          byte[] dllBytes = new byte[stream.Length];
-          stream.Read(dllBytes, 0, (int)stream.Length);
-          return Assembly.Load(dllBytes);
+            byte[] dllBytes = new byte[stream.Length];
+            stream.Read(dllBytes, 0, (int)stream.Length);
+            return Assembly.Load(dllBytes);
+          }
         };
     }
 
@@ -46,33 +48,41 @@ namespace UseEmbeddedAsseblies
     {
       try
       {
-        Stream resourceToSave = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource);
-        if (resourceToSave == null)
+        using (Stream resourceToSave = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
         {
-          throw new ExtractResultException(ExtractResult.ResourceNotFound);
-        }
-        DriveInfo info = null;
-        try
-        {
-          string driveName = Path.GetPathRoot(full_path);
-          // The free-space check is best effort. If no drive matches the path root, the error is
-          // swallowed below and the write still happens. Only the DiskFull result is rethrown.
-          info = DriveInfo.GetDrives().Where(d => d.Name == driveName).First();
-          if (info.AvailableFreeSpace < resourceToSave.Length)
+          if (resourceToSave == null)
           {
-            throw new ExtractResultException(ExtractResult.DiskFull);
+            throw new ExtractResultException(ExtractResult.ResourceNotFound);
           }
-        }
-        catch (ExtractResultException)
-        {
-          throw;
-        }
-        catch { }
+          DriveInfo info = null;
+          try
+          {
+            string driveName = Path.GetPathRoot(full_path);
+            // The free-space check is best effort. If no drive matches the path root, the error is
+            // swallowed below and the write still happens. Only the DiskFull result is rethrown.
+            info = DriveInfo.GetDrives().Where(d => d.Name == driveName).First();
+            if (info.AvailableFreeSpace < resourceToSave.Length)
+            {
+              throw new ExtractResultException(ExtractResult.DiskFull);
+            }
+          }
+          catch (ExtractResultException)
+          {
+            throw;
+          }
+          catch { }
 
-        byte[] contents = new byte[resourceToSave.Length];
-        resourceToSave.Read(contents, 0, (int)resourceToSave.Length);
-        File.WriteAllBytes(full_path, contents);
-        File.SetAttributes(full_path, FileAttributes.Hidden);
+          byte[] contents = new byte[resourceToSave.Length];
+          resourceToSave.Read(contents, 0, (int)resourceToSave.Length);
+          // A hidden file left by an earlier extraction cannot be written over, so it is made
+          // normal first.
+          if (File.Exists(full_path))
+          {
+            File.SetAttributes(full_path, FileAttributes.Normal);
+          }
+          File.WriteAllBytes(full_path, contents);
+          File.SetAttributes(full_path, FileAttributes.Hidden);
+        }
       }
       catch (PathTooLongException e)
       {

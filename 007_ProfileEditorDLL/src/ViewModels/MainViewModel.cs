@@ -29,7 +29,7 @@ namespace ProfileEditorDLL.ViewModels
         /// </summary>
         public bool NoPlugins
         {
-            // Raised only when a refresh ends with zero entries.
+            // Raised with each refresh and import of the list.
             get { return this.PluginsCollection.Count == 0; }
         }
 
@@ -92,7 +92,7 @@ namespace ProfileEditorDLL.ViewModels
             set
             {
                 this.pluginListCollection = value;
-                OnPropertyChanged("PluginListCollection");
+                OnPropertyChanged("PluginsCollection");
             }
         }
 
@@ -194,7 +194,7 @@ namespace ProfileEditorDLL.ViewModels
             }
 
             // Notify the possible change
-            OnPropertyChanged("PluginsCollection");
+            OnPropertyChanged("PluginsCollection", "NoPlugins");
         }
         #endregion
 
@@ -234,8 +234,9 @@ namespace ProfileEditorDLL.ViewModels
                     // file dialog is marshalled to the UI.
                     ti.RunInBGThread(Resources.OpeningProfile, () =>
                     {
-                        // Check if the actual configuration has changes, and save it if needed.
-                        PluginEditorViewModel.SaveResult saveResult = selectedPlugin.SaveIfNeeded();
+                        // Check if the actual configuration has changes, and save it if needed. While
+                        // plugins are still loading nothing is selected and there is nothing to save.
+                        PluginEditorViewModel.SaveResult saveResult = selectedPlugin != null ? selectedPlugin.SaveIfNeeded() : PluginEditorViewModel.SaveResult.None;
 
                         if (saveResult != PluginEditorViewModel.SaveResult.Error && saveResult != PluginEditorViewModel.SaveResult.Canceled)
                         {
@@ -285,8 +286,8 @@ namespace ProfileEditorDLL.ViewModels
                         }
 
                         saveResult = selectedPlugin.SaveIfNeeded();
-                        // Only Canceled keeps the app open. Error exits just like Success.
-                        if (saveResult != PluginEditorViewModel.SaveResult.Canceled)
+                        // Canceled or Error keeps the app open, so unsaved changes are not lost.
+                        if (saveResult != PluginEditorViewModel.SaveResult.Canceled && saveResult != PluginEditorViewModel.SaveResult.Error)
                         {
                             System.Windows.Application.Current.Dispatcher.InvokeShutdown();
                         }
@@ -460,9 +461,9 @@ namespace ProfileEditorDLL.ViewModels
                         msg += string.Format(Resources.ImportDetectSamePath, p.Editor.Solution.Title) + Environment.NewLine;
                         displayMessage = true;
                     }
-
-                    msg = msg.TrimEnd('\r', '\n');
                 });
+
+                msg = msg.TrimEnd('\r', '\n');
 
                 // Found other plugin with the same solution id or same DLL path.
                 if (displayMessage)
@@ -487,6 +488,7 @@ namespace ProfileEditorDLL.ViewModels
 
                 // Appended at the end, unlike a refresh, which puts valid plugins first.
                 this.PluginsCollection.Add(pvm);
+                OnPropertyChanged("NoPlugins");
                 // No save prompt here, because unsaved changes were handled before the folder
                 // dialog.
                 selectedPlugin = pvm;

@@ -141,12 +141,12 @@ namespace ProfileEditorDLL.ViewModels
             // Load corresponding plugin
             LoadPlugin(profile.Solution);
 
-            // Set before SetProfile, so the path is already updated if loading into the plugin
-            // then fails.
-            LastProfilePath = path;
-
             // Load profile in plugin with timeout, set profile is our api
             new ThreadInvoker().RunWithTimeout(() => { PluginInterface.SetProfile(profile.ProfileXml); }, 5);
+
+            // Set only once the plugin holds the new profile, so a failed load keeps the path of
+            // the profile the plugin still holds.
+            LastProfilePath = path;
 
             // Create editing and summary views
             Exception ex = null;

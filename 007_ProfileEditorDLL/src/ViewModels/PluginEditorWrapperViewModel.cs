@@ -29,8 +29,7 @@ namespace ProfileEditorDLL.ViewModels
         {
             ToShowModal = false; // Default
 
-            // Subscribes to a shared event and never unsubscribes, so each instance stays
-            // reachable from the aggregator.
+            // Subscribes to a shared event; ProfileEditor unsubscribes once the dialog has closed.
             ViewModelEventAggregator.OnShowModal += OnShowModal;
 
             // Load plugin
@@ -49,7 +48,7 @@ namespace ProfileEditorDLL.ViewModels
             DialogResult = null;
         }
 
-        private void OnShowModal(bool toShow, string text)
+        internal void OnShowModal(bool toShow, string text)
         {
             ToShowModal = toShow;
 

@@ -10,11 +10,11 @@ namespace ProfileEditorDLL.Views.Behaviors {
         public static readonly DependencyProperty CurrentUriProperty =
             DependencyProperty.RegisterAttached("CurrentUri", typeof(Uri), typeof(CurrentUriBehavior), new PropertyMetadata(OnPropertyChanged));
 
-        public static string GetCurrentUri(System.Windows.Controls.WebBrowser wBrowser) {
-            return (string)wBrowser.GetValue(CurrentUriProperty);
+        public static Uri GetCurrentUri(System.Windows.Controls.WebBrowser wBrowser) {
+            return (Uri)wBrowser.GetValue(CurrentUriProperty);
         }
 
-        public static void SetCurrentUri(System.Windows.Controls.WebBrowser wBrowser, string url) {
+        public static void SetCurrentUri(System.Windows.Controls.WebBrowser wBrowser, Uri url) {
             wBrowser.SetValue(CurrentUriProperty, url);
         }
 

@@ -38,9 +38,12 @@ namespace ProfileEditorDLL.Views.Behaviors {
             if (rtb != null) {
                 // The range covers the whole document, so each new value replaces all content.
                 TextRange tr = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
-                // A null value throws here.
-                using (MemoryStream RTFMemoryStream = GenerateStreamFromString(e.NewValue.ToString()))
-                    tr.Load(RTFMemoryStream, DataFormats.Rtf);
+                // A null value clears the box.
+                if (e.NewValue == null)
+                    tr.Text = string.Empty;
+                else
+                    using (MemoryStream RTFMemoryStream = GenerateStreamFromString(e.NewValue.ToString()))
+                        tr.Load(RTFMemoryStream, DataFormats.Rtf);
             }
         }
     }
