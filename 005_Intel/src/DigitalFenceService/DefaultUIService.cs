@@ -255,10 +255,11 @@ namespace Intel.DigitalFenceService
                 // O.K. we got all the events
                 return lst;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // Reported as a fault, so the UI can tell a failed read from an empty history.
+                throw new FaultException(e.Message);
             }
-            return lst;
         }
 
         public bool IsInSafeZone()
@@ -292,9 +293,10 @@ namespace Intel.DigitalFenceService
                 configurationData.CheckIPSubnets = configurationProvider.CheckIPSubnets();
                 configurationData.IPSubnets = configurationProvider.GetIPSubnetsAsStringList().OrderBy(y => y.ToString()).ToList();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                // A partly read configuration is reported as a fault instead of being shown.
+                throw new FaultException(e.Message);
             }
             return configurationData;
         }

@@ -44,6 +44,8 @@ namespace Intel.DigitalFenceService
             }
             catch (Exception)
             {
+                // The caller reports the failure; an empty list would read as no entries.
+                throw;
             }
             return eventlog;
         }
