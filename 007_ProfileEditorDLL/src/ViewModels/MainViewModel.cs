@@ -176,8 +176,6 @@ namespace ProfileEditorDLL.ViewModels
                 // With no entries, nothing is selected and opening profiles is disabled.
                 if (this.PluginsCollection.Count == 0)
                 {
-                    // Notify the possible change
-                    OnPropertyChanged("NoPlugins");
                     validPluginExists = false;
                 }
                 else
