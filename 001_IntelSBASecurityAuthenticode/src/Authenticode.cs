@@ -260,7 +260,7 @@ namespace Intel.SBA.Security.Authenticode
                     fileCertInfo.Subject = cert.Subject;
                     fileCertInfo.SubjectThumbprint = cert.Thumbprint;
 
-                    X509Chain(cert, fileCertInfo);
+                    BuildChain(cert, fileCertInfo);
 
                     //Retrieve the file hash
                     fileCertInfo.FileHash = GetFileHash(fileNeedsVerification);
@@ -287,9 +287,8 @@ namespace Intel.SBA.Security.Authenticode
                 // A 1 MiB buffer (1048576 bytes) limits the number of reads on large files.
                 using (var bs = new System.IO.BufferedStream(System.IO.File.OpenRead(fileName), 1048576))
                 {
-                    // Despite the variable name, this is SHA-256, giving 32 bytes.
-                    var sha1 = new SHA256Managed();
-                    byte[] hash = sha1.ComputeHash(bs);
+                    var sha256 = new SHA256Managed();
+                    byte[] hash = sha256.ComputeHash(bs);
                     // Produces uppercase hex pairs joined by dashes, for example "AB-01-..." of 95
                     // characters; stored hashes must use the same format to compare equal.
                     return BitConverter.ToString(hash);
@@ -308,7 +307,7 @@ namespace Intel.SBA.Security.Authenticode
         /// </summary>
         /// <param name="cert">certificate</param>
         /// <returns>true if certificate is valid, false otherwise</returns>
-        private static bool X509Chain(X509Certificate2 cert, FileCertInfo fileCertInfo)
+        private static bool BuildChain(X509Certificate2 cert, FileCertInfo fileCertInfo)
         {
             // Revocation is not checked, so building the chain needs no network access for
             // revocation lists.
@@ -421,7 +420,7 @@ namespace Intel.SBA.Security.Authenticode
                 (status.Status & ~(X509ChainStatusFlags.NotTimeValid | X509ChainStatusFlags.NotTimeNested)) ==
                 X509ChainStatusFlags.NoError);
             // A match at any level of the chain is enough, whether signer, intermediate or root.
-            var thumprintsCorrect =
+            var thumbprintsCorrect =
                 chain.ChainElements.Cast<X509ChainElement>()
                     .Select(e => e.Certificate.Thumbprint)
                     .Intersect(thumbprints, new ThumbsComparer())
@@ -430,7 +429,7 @@ namespace Intel.SBA.Security.Authenticode
             // the thumbprints are only trusted if the chain is valid
             // or the only reported problems are certificate validity periods
             if (success || onlyTimeErrors)
-                return thumprintsCorrect;
+                return thumbprintsCorrect;
             // With any chain error other than time validity, a matching thumbprint is not enough.
             return false;
         }
