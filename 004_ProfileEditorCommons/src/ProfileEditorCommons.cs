@@ -50,9 +50,9 @@ namespace ProfileEditorCommons
             // Clearing and restoring the context makes WPF re-evaluate every binding, because
             // assigning the same object again would not count as a change and nothing would
             // refresh.
-            Object MyDataContext = DataContext;
+            Object dataContext = DataContext;
             DataContext= null;
-            DataContext = MyDataContext;
+            DataContext = dataContext;
         }
     }
 
