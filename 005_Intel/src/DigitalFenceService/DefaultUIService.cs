@@ -23,8 +23,7 @@ namespace Intel.DigitalFenceService
 
         public List<WirelessData> GetWorkWirelessNetwork()
         {
-            List<WirelessData> list = configurationProvider.GetWorkWirelessNetworks().OrderBy(x => x.Name).ToList();
-            return list;
+            return configurationProvider.GetWorkWirelessNetworks().OrderBy(x => x.Name).ToList();
         }
 
         /// <summary>
@@ -32,8 +31,7 @@ namespace Intel.DigitalFenceService
         /// </summary>
         public List<WirelessData> GetHomeWirelessNetwork()
         {
-            List<WirelessData> list = configurationProvider.GetHomeWirelessNetworks().OrderBy(x => x.Name).ToList();
-            return list;
+            return configurationProvider.GetHomeWirelessNetworks().OrderBy(x => x.Name).ToList();
         }
 
         public bool SetHomeWirelessNetwork(List<WirelessData> wirelessList)
@@ -132,10 +130,7 @@ namespace Intel.DigitalFenceService
                 {
                     WirelessData wirelessNetwork = network.GetCurrentWirelessNetwork();
                     List<WirelessData> workWirelessList = GetWorkWirelessNetwork();
-                    var wirelessDataComparer = new WirelessDataComparer();
-                    bool result = workWirelessList.Contains(wirelessNetwork, (IEqualityComparer<WirelessData>)wirelessDataComparer);
-                    return result;
-
+                    return workWirelessList.Contains(wirelessNetwork, new WirelessDataComparer());
                 }
                 return false;
             }
@@ -147,10 +142,7 @@ namespace Intel.DigitalFenceService
 
         public bool IsSSIDInBlackList(string ssid)
         {
-            List<string> list = configurationProvider.GetSSIDBlacklist();
-
-            bool isSSIDInBlackList = list.Contains(ssid);
-            return isSSIDInBlackList;
+            return configurationProvider.GetSSIDBlacklist().Contains(ssid);
         }
 
         public static void NotifyConnectionChange(WirelessData wirelessNetwork)
@@ -236,8 +228,7 @@ namespace Intel.DigitalFenceService
         {
             try
             {
-                bool isHomeZoneDetectionEnabled = configurationProvider.IsHomeZoneDetectionEnabled();
-                return isHomeZoneDetectionEnabled;
+                return configurationProvider.IsHomeZoneDetectionEnabled();
             }
             catch (Exception)
             {
@@ -248,12 +239,9 @@ namespace Intel.DigitalFenceService
         public List<EventLogEntry> GetEventsHistory()
         {
             EventViewReader eventViewer = new EventViewReader();
-            List<EventLogEntry> lst = new List<EventLogEntry>();
             try
             {
-                lst = eventViewer.GetRequiredAppLogs();
-                // O.K. we got all the events
-                return lst;
+                return eventViewer.GetRequiredAppLogs();
             }
             catch (Exception e)
             {
@@ -283,12 +271,12 @@ namespace Intel.DigitalFenceService
                 configurationData.WorkNetworks = configurationProvider.GetWorkWirelessNetworks().OrderBy(x => x.Name).ToList();
                 configurationData.SecurityTypes = configurationProvider.GetAllowedAuthenticationAlgorithms().Select(i => (Dot11AuthenticationAlgorithm)i).ToList();
                 configurationData.EncryptionTypes = configurationProvider.GetAllowedCipherAlgorithms().Select(i => (Dot11CipherAlgorithm)i).ToList();
-                configurationData.NetworkNamesBlackList = configurationProvider.GetSSIDBlacklist().OrderBy(y => y.ToString()).ToList();
+                configurationData.NetworkNamesBlackList = configurationProvider.GetSSIDBlacklist().OrderBy(y => y).ToList();
 
                 configurationData.CheckDomainSuffix = configurationProvider.CheckDomainSuffix();
-                configurationData.DomainSuffixes = configurationProvider.GetDomainSuffixList().OrderBy(y => y.ToString()).ToList();
+                configurationData.DomainSuffixes = configurationProvider.GetDomainSuffixList().OrderBy(y => y).ToList();
                 configurationData.CheckDNSServers = configurationProvider.CheckDNSServers();
-                configurationData.DnsServers = configurationProvider.GetDNSServersList().OrderBy(y => y.ToString()).ToList();
+                configurationData.DnsServers = configurationProvider.GetDNSServersList().OrderBy(y => y).ToList();
 
                 configurationData.CheckIPSubnets = configurationProvider.CheckIPSubnets();
                 configurationData.IPSubnets = configurationProvider.GetIPSubnetsAsStringList().OrderBy(y => y.ToString()).ToList();

@@ -9,13 +9,13 @@ namespace Intel.DigitalFenceService
     class EventViewReader
     {
         private const string LOCAL_MACHINE = ".";
-        private const string NAME = "application";
+        private const string LOG_NAME = "application";
 
         private EventLog appLog;
 
         public EventViewReader()
         {
-            appLog = new System.Diagnostics.EventLog(NAME, LOCAL_MACHINE, Logger.GetSourceDescription());
+            appLog = new EventLog(LOG_NAME, LOCAL_MACHINE, Logger.GetSourceDescription());
         }
 
         private List<EventLogEntry> GetLogs(int daysAgo, LoggerEvent eventID)
@@ -28,26 +28,12 @@ namespace Intel.DigitalFenceService
 
             IQueryable<EventLogEntry> ent = entries.AsQueryable();
 
-            List<EventLogEntry> eventlog = new List<EventLogEntry>();
-            try
-            {
-                var queryText = from x in ent
-                                where x.TimeGenerated >= DateTime.Now.AddDays(- daysAgo) &&
-                                x.InstanceId == (int)eventID
-                                orderby x.TimeGenerated descending
-                                select x;
-                // conver to List
-                if (ent != null)
-                {
-                    eventlog = queryText.ToList();
-                }
-            }
-            catch (Exception)
-            {
-                // The caller reports the failure; an empty list would read as no entries.
-                throw;
-            }
-            return eventlog;
+            var query = from x in ent
+                        where x.TimeGenerated >= DateTime.Now.AddDays(- daysAgo) &&
+                        x.InstanceId == (int)eventID
+                        orderby x.TimeGenerated descending
+                        select x;
+            return query.ToList();
         }
         
         public List<EventLogEntry> GetRequiredAppLogs()

@@ -106,8 +106,8 @@ namespace Intel.DigitalFenceService
     {
         private const string URI_NET_PIPE = "net.pipe://localhost/v1/IntelDigitalFence";
         private const string ENDPOINT_NET_PIPE = "UICommunicationPipe";
-        private const int MAX_SIZE_100_MB = 100 * 1024 * 1024; // 104857600 = 100 * 1024 * 1024
-        private const int RESTRICTED_SIZE_1_MB = 1 * 1024 * 1024; // 1048576 = 1 * 1024 * 1024
+        private const int MAX_SIZE_100_MB = 100 * 1024 * 1024;
+        private const int RESTRICTED_SIZE_1_MB = 1 * 1024 * 1024;
 
         private UICommunicationServiceHost serviceHost;
 
@@ -115,18 +115,18 @@ namespace Intel.DigitalFenceService
         {
             // Create NetNamedPipeBinding.
             //  https://msdn.microsoft.com/en-us/library/ms731225.aspx
-            NetNamedPipeBinding netNamedPipebinding = new NetNamedPipeBinding();
+            NetNamedPipeBinding netNamedPipeBinding = new NetNamedPipeBinding();
 
             // Set Binding's Properties.
-            netNamedPipebinding.ReceiveTimeout = TimeSpan.MaxValue;
-            netNamedPipebinding.SendTimeout = TimeSpan.MaxValue;
-            netNamedPipebinding.OpenTimeout = TimeSpan.MaxValue;
-            netNamedPipebinding.CloseTimeout = TimeSpan.MaxValue;
-            netNamedPipebinding.HostNameComparisonMode = HostNameComparisonMode.StrongWildcard;
-            netNamedPipebinding.TransferMode = TransferMode.Buffered;
-            netNamedPipebinding.MaxBufferSize = RESTRICTED_SIZE_1_MB; //regular size - 1mb
-            netNamedPipebinding.MaxBufferPoolSize = MAX_SIZE_100_MB; // 100 mb
-            netNamedPipebinding.MaxReceivedMessageSize = RESTRICTED_SIZE_1_MB; //regular size - 1mb
+            netNamedPipeBinding.ReceiveTimeout = TimeSpan.MaxValue;
+            netNamedPipeBinding.SendTimeout = TimeSpan.MaxValue;
+            netNamedPipeBinding.OpenTimeout = TimeSpan.MaxValue;
+            netNamedPipeBinding.CloseTimeout = TimeSpan.MaxValue;
+            netNamedPipeBinding.HostNameComparisonMode = HostNameComparisonMode.StrongWildcard;
+            netNamedPipeBinding.TransferMode = TransferMode.Buffered;
+            netNamedPipeBinding.MaxBufferSize = RESTRICTED_SIZE_1_MB; //regular size - 1mb
+            netNamedPipeBinding.MaxBufferPoolSize = MAX_SIZE_100_MB; // 100 mb
+            netNamedPipeBinding.MaxReceivedMessageSize = RESTRICTED_SIZE_1_MB; //regular size - 1mb
             
             serviceHost = new UICommunicationServiceHost(
                 serviceType: typeof(DefaultUIService),
@@ -136,7 +136,7 @@ namespace Intel.DigitalFenceService
                 baseAddresses: new Uri(URI_NET_PIPE));
 
             // Add an endpoint with defined Namepipe URI, binding and contract.
-            serviceHost.AddServiceEndpoint(typeof(IUIService), netNamedPipebinding, ENDPOINT_NET_PIPE);
+            serviceHost.AddServiceEndpoint(typeof(IUIService), netNamedPipeBinding, ENDPOINT_NET_PIPE);
         }
 
         public void Open()
