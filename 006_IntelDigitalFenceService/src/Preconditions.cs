@@ -86,8 +86,7 @@ namespace Intel.DigitalFenceService
                     return false;
                 }
                 int value;
-                bool res = Int32.TryParse(actualItems[i], out value);
-                if (res == false)
+                if (!Int32.TryParse(actualItems[i], out value))
                 {
                     return false;
                 }
@@ -138,7 +137,7 @@ namespace Intel.DigitalFenceService
             // A hibernation failure is only logged, but a wake-timer failure throws and aborts the
             // install.
             EnableHibernation();
-            EnableWaitTimers();
+            EnableWakeTimers();
 
             // Any driver already present is removed before installing. DriverSetup rethrows its
             // errors, so a failed removal also aborts the install.
@@ -247,35 +246,27 @@ namespace Intel.DigitalFenceService
         {
             using (ServiceController service = new ServiceController(serviceName))
             {
-                try
+                int startTicks = Environment.TickCount;
+                TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
+
+                if (service.Status == ServiceControllerStatus.Running)
                 {
-                    int millisec1 = Environment.TickCount;
-                    TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
-
-                    if (service.Status == ServiceControllerStatus.Running)
-                    {
-                        service.Stop();
-                        service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
-                    }
-
-                    // count the rest of the timeout
-                    int millisec2 = Environment.TickCount;
-                    // The start wait gets only what remains of the budget. Example: a 30000 ms
-                    // timeout with a 12000 ms stop leaves 18000 ms.
-                    timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds - (millisec2 - millisec1));
-
-                    // The service is started only if it reached Stopped; in any other state it is
-                    // left as is.
-                    if (service.Status == ServiceControllerStatus.Stopped)
-                    {
-                        service.Start();
-                        service.WaitForStatus(ServiceControllerStatus.Running, timeout);
-                    }
+                    service.Stop();
+                    service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                 }
-                catch (Exception)
+
+                // count the rest of the timeout
+                int stoppedTicks = Environment.TickCount;
+                // The start wait gets only what remains of the budget. Example: a 30000 ms
+                // timeout with a 12000 ms stop leaves 18000 ms.
+                timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds - (stoppedTicks - startTicks));
+
+                // The service is started only if it reached Stopped; in any other state it is
+                // left as is.
+                if (service.Status == ServiceControllerStatus.Stopped)
                 {
-                    // A failed or late stop or start reaches the caller.
-                    throw;
+                    service.Start();
+                    service.WaitForStatus(ServiceControllerStatus.Running, timeout);
                 }
             }
         }
@@ -301,11 +292,11 @@ namespace Intel.DigitalFenceService
 
             // Default Wi-Fi policy accepts WPA and WPA-PSK authentication with TKIP or CCMP
             // ciphers.
-            List<int> allowedAA = new List<int>() { (int)Dot11AuthenticationAlgorithm.Wpa, (int)Dot11AuthenticationAlgorithm.Wpa_PSK };
-            provider.SetAllowedAuthenticationAlgorithms(allowedAA);
+            List<int> allowedAuthenticationAlgorithms = new List<int>() { (int)Dot11AuthenticationAlgorithm.Wpa, (int)Dot11AuthenticationAlgorithm.Wpa_PSK };
+            provider.SetAllowedAuthenticationAlgorithms(allowedAuthenticationAlgorithms);
 
-            List<int> allowedCA = new List<int>() { (int)Dot11CipherAlgorithm.TKIP, (int)Dot11CipherAlgorithm.CCMP };
-            provider.SetAllowedCipherAlgorithms(allowedCA);
+            List<int> allowedCipherAlgorithms = new List<int>() { (int)Dot11CipherAlgorithm.TKIP, (int)Dot11CipherAlgorithm.CCMP };
+            provider.SetAllowedCipherAlgorithms(allowedCipherAlgorithms);
 
             // Initialize custom action libraries path
             provider.SetCustomActionLibrariesPath(new List<string>());
@@ -382,7 +373,7 @@ namespace Intel.DigitalFenceService
             // A restore failure is ignored so the settings are still cleared.
             try
             {
-                restoreReg();
+                RestoreReg();
             }
             catch (Exception) { }
 
@@ -390,7 +381,7 @@ namespace Intel.DigitalFenceService
             source.ClearAll();
         }
 
-        private void EnableWaitTimers()
+        private void EnableWakeTimers()
         {
             try
             {
@@ -507,12 +498,11 @@ namespace Intel.DigitalFenceService
 
         private string GetPlatform()
         {
-            bool isAmd64 = true;
             // Uses the OS bitness rather than the process bitness, so a 32-bit installer on 64-bit
             // Windows still picks x64.
-            isAmd64 = Environment.Is64BitOperatingSystem;
+            bool isAmd64 = Environment.Is64BitOperatingSystem;
 
-            if (isAmd64 == true)
+            if (isAmd64)
             {
                 return "x64";
             }
@@ -522,19 +512,19 @@ namespace Intel.DigitalFenceService
 
         public static Preconditions.OS_VERSION GetOSVersion()
         {
-            OperatingSystem OS = Environment.OSVersion;
-            string Name = string.Empty;
+            OperatingSystem osVersion = Environment.OSVersion;
+            string caption = string.Empty;
 
             try
             {
                 using (ManagementObjectSearcher searcher = new
-                    System.Management.ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+                    ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
                 {
                     // Only the first result is read. A null Caption throws inside the try and
                     // gives UNKNOWN.
                     foreach (ManagementObject os in searcher.Get())
                     {
-                        Name = os["Caption"].ToString();
+                        caption = os["Caption"].ToString();
                         break;
                     }
                 }
@@ -547,18 +537,18 @@ namespace Intel.DigitalFenceService
             // Keeps only digits and dots from the caption. Example: "Microsoft Windows 8.1 Pro"
             // becomes "8.1". Any other digits in the caption produce a string that matches no
             // case, which gives UNSUPPORTED.
-            String major = Regex.Replace(Name, "[^0-9.]", "");
-            if (string.IsNullOrEmpty(major))
+            String version = Regex.Replace(caption, "[^0-9.]", "");
+            if (string.IsNullOrEmpty(version))
             {
                 return OS_VERSION.UNKNOWN;
             }
 
-            switch (major)
+            switch (version)
             {
                 case "7":
                     // Windows 7 is accepted only when a service pack is installed; without one it
                     // falls through to UNSUPPORTED.
-                    if (!string.IsNullOrEmpty(OS.ServicePack))
+                    if (!string.IsNullOrEmpty(osVersion.ServicePack))
                     {
                         return OS_VERSION.WIN7;
                     }
@@ -579,15 +569,15 @@ namespace Intel.DigitalFenceService
             BackUpRestoreReg(true);
         }
 
-        private void restoreReg()
+        private void RestoreReg()
         {
             BackUpRestoreReg(false);
         }
 
-        private void BackUpRestoreReg(bool backRes)
+        private void BackUpRestoreReg(bool backup)
         {
             string execPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string finalCmdParams = backRes ? "B" : "R";
+            string finalCmdParams = backup ? "B" : "R";
             try
             {
                 IShell shell = new Shell();
@@ -597,7 +587,7 @@ namespace Intel.DigitalFenceService
             catch (Exception)
             {
                 // The original error is replaced by a plain Exception. Both callers swallow it.
-                throw new Exception("Could not execute Backup Command " + (backRes ? "BACKUP" : "RESTORE"));
+                throw new Exception("Could not execute Backup Command " + (backup ? "BACKUP" : "RESTORE"));
             }
         }
     }
