@@ -36,8 +36,8 @@ namespace Intel.DigitalFenceUI
                 string queryString = String.Format("*[System[Provider[@Name='{0}'] and (EventID={1})]]",
                             EVENT_LOG_SOURCE, (int)EventLogEvents.ConfigurationChangedSuccessfully);
 
-                EventLogQuery log  = new EventLogQuery(EVENT_LOG_NAME, PathType.LogName, queryString);
-                eventLogWatcher = new EventLogWatcher(log);
+                EventLogQuery query = new EventLogQuery(EVENT_LOG_NAME, PathType.LogName, queryString);
+                eventLogWatcher = new EventLogWatcher(query);
 
                 // EventLogWatcher raises this on a background thread, not the UI thread.
                 eventLogWatcher.EventRecordWritten += new EventHandler<EventRecordWrittenEventArgs>(EventRead);
@@ -80,7 +80,7 @@ namespace Intel.DigitalFenceUI
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
         }
 
-        private void showErrorAndClose(string message, Exception e)
+        private void ShowErrorAndClose(string message, Exception e)
         {
             // The exception itself is not shown; the user sees only the localized message.
             MessageBox.Show(message, Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -130,15 +130,15 @@ namespace Intel.DigitalFenceUI
             }
             catch (UIChannelException e)
             {
-                showErrorAndClose(Properties.Resources.ErrorMessageChannel, e);
+                ShowErrorAndClose(Properties.Resources.ErrorMessageChannel, e);
             }
             catch (ServiceException e)
             {
-                showErrorAndClose(Properties.Resources.ErrorMessageService, e);
+                ShowErrorAndClose(Properties.Resources.ErrorMessageService, e);
             }
             catch (Exception e)
             {
-                showErrorAndClose(Properties.Resources.ErrorMessageGeneric, e);
+                ShowErrorAndClose(Properties.Resources.ErrorMessageGeneric, e);
             }
         }
 
@@ -207,9 +207,9 @@ namespace Intel.DigitalFenceUI
 
         private void helpButton_Click(object sender, RoutedEventArgs e)
         {
-            MessageDialog m = new MessageDialog();
-            m.Owner = this;
-            m.ShowDialog();
+            MessageDialog dialog = new MessageDialog();
+            dialog.Owner = this;
+            dialog.ShowDialog();
         }
 
         /// <summary>
@@ -258,15 +258,15 @@ namespace Intel.DigitalFenceUI
             }
             catch (UIChannelException e)
             {
-                showErrorAndClose(Properties.Resources.ErrorMessageChannel, e);
+                ShowErrorAndClose(Properties.Resources.ErrorMessageChannel, e);
             }
             catch (ServiceException e)
             {
-                showErrorAndClose(Properties.Resources.ErrorMessageService, e);
+                ShowErrorAndClose(Properties.Resources.ErrorMessageService, e);
             }
             catch (Exception e)
             {
-                showErrorAndClose(Properties.Resources.ErrorMessageGeneric, e);
+                ShowErrorAndClose(Properties.Resources.ErrorMessageGeneric, e);
             }
         }
 
@@ -278,15 +278,15 @@ namespace Intel.DigitalFenceUI
             }
             catch (UIChannelException e)
             {
-                showErrorAndClose(Properties.Resources.ErrorMessageChannel, e);
+                ShowErrorAndClose(Properties.Resources.ErrorMessageChannel, e);
             }
             catch (ServiceException e)
             {
-                showErrorAndClose(Properties.Resources.ErrorMessageService, e);
+                ShowErrorAndClose(Properties.Resources.ErrorMessageService, e);
             }
             catch (Exception e)
             {
-                showErrorAndClose(Properties.Resources.ErrorMessageGeneric, e);
+                ShowErrorAndClose(Properties.Resources.ErrorMessageGeneric, e);
             }
         }
 

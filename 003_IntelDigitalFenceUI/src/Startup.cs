@@ -20,9 +20,7 @@ namespace Intel.DigitalFenceUI
         [DllImport("user32.dll")]
         private static extern IntPtr SetFocus(HandleRef hWnd);
 
-        [DebuggerNonUserCode]
         [STAThread]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
         public static void Main()
         {
             string guid = typeof(Startup).GUID.ToString();

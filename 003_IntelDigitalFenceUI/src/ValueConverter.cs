@@ -8,7 +8,7 @@ using Intel.DigitalFenceUI.Properties;
 namespace Intel.DigitalFenceUI
 {
     /// <summary>
-    /// Convert that process bool values to string.
+    /// Converts bool values to the localized on/off text.
     /// </summary>
     class BoolToStateConverter : IValueConverter
     {
@@ -42,7 +42,7 @@ namespace Intel.DigitalFenceUI
     }
 
     /// <summary>
-    /// Convert that process encryption types values to string.
+    /// Converts encryption types to their display names.
     /// </summary>
     class EncryptionTypesConverter : IValueConverter
     {
