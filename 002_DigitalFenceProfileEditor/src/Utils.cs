@@ -16,7 +16,7 @@ namespace DigitalFenceProfileEditor
     public class Utils
     {
         // Used where you want to indent according to level
-        internal static string Indenet(string str, int level)
+        internal static string Indent(string str, int level)
         {
             // Level 1 means no leading tab; level 3 gives two tabs.
             if (level < 1)

@@ -24,7 +24,7 @@ namespace DigitalFenceProfileEditor.Model
         internal string GetSummary()
         {
             // An empty list or empty first path shows as the not-available text.
-            return Utils.Indenet(
+            return Utils.Indent(
                 string.Format(Properties.Resources.LibrariesPath, 
                 (LibrariesPath.Count < 1 || string.IsNullOrEmpty(LibrariesPath[0]))? Properties.Resources.NA : LibrariesPath[0]), 
                 1);

@@ -71,11 +71,11 @@ namespace DigitalFenceProfileEditor.Model
         {
 
             StringBuilder sb = new StringBuilder();
-            sb.Append(Utils.Indenet(String.Format(Properties.Resources.AllowCheckSubnet, AllowCheck ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
+            sb.Append(Utils.Indent(String.Format(Properties.Resources.AllowCheckSubnet, AllowCheck ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
             if (allowCheck)
             {
                 // The header gets the NA text when the list is empty, otherwise an empty argument.
-                sb.Append(Utils.Indenet(String.Format(Properties.Resources.SubnetList, SubnetsList.Count > 0 ? "" : Properties.Resources.NA), 2));
+                sb.Append(Utils.Indent(String.Format(Properties.Resources.SubnetList, SubnetsList.Count > 0 ? "" : Properties.Resources.NA), 2));
                 foreach (Subnet s in SubnetsList)
                 {
                     sb.Append(s.GetSummary());

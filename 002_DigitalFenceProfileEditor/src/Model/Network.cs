@@ -149,7 +149,7 @@ namespace DigitalFenceProfileEditor.Model
             // Wireless entries are validated even when work zone detection is off.
             foreach (WirelessData item in WorkWirelessNetwork)
             {
-                if (!item.IsValidWirlessData())
+                if (!item.IsValidWirelessData())
                 {
                     msg = Properties.Resources.InvalidWirelessData;
                     return false;
@@ -166,18 +166,18 @@ namespace DigitalFenceProfileEditor.Model
         internal string GetWorkZoneDetectionSummary()
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(Utils.Indenet(string.Format(Properties.Resources.WorkZoneDetection, workZoneDetectionEnabled ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
+            sb.Append(Utils.Indent(string.Format(Properties.Resources.WorkZoneDetection, workZoneDetectionEnabled ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
             if (workZoneDetectionEnabled)
             {
                 // The list header gets an empty argument when entries follow and the not-available
                 // text when there are none.
-                sb.Append(Utils.Indenet(string.Format(Properties.Resources.WirelessWorkNetworks, WorkWirelessNetwork.Count > 0 ? "" : Properties.Resources.NA) , 1));
+                sb.Append(Utils.Indent(string.Format(Properties.Resources.WirelessWorkNetworks, WorkWirelessNetwork.Count > 0 ? "" : Properties.Resources.NA) , 1));
                 foreach (WirelessData data in WorkWirelessNetwork)
                 {
                     sb.Append(data.GetSummary());
                 }
-                sb.Append(Utils.Indenet(string.Format(Properties.Resources.AllowWiredNetwork, allowWiredNetwork ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
-                sb.Append(Utils.Indenet(string.Format(Properties.Resources.CheckDomainController, checkDomainController ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
+                sb.Append(Utils.Indent(string.Format(Properties.Resources.AllowWiredNetwork, allowWiredNetwork ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
+                sb.Append(Utils.Indent(string.Format(Properties.Resources.CheckDomainController, checkDomainController ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
                 sb.Append(this.DomainSuffix.GetSummary());
                 sb.Append(this.DNSServers.GetSummary());
                 sb.Append(this.IPSubnets.GetSummary());
@@ -188,22 +188,22 @@ namespace DigitalFenceProfileEditor.Model
         internal string GetHomeZoneDetectionSummary()
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(Utils.Indenet(string.Format(Properties.Resources.HomeZoneDetection, homeZoneDetectionEnabled ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
+            sb.Append(Utils.Indent(string.Format(Properties.Resources.HomeZoneDetection, homeZoneDetectionEnabled ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
             if (homeZoneDetectionEnabled)
             {
-                sb.Append(Utils.Indenet(string.Format(Properties.Resources.AllowOnlySecureNetworks, allowOnlySecureNetworks ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
-                sb.Append(Utils.Indenet(string.Format(Properties.Resources.AllowedAuthenticationAlgorithms, AllowedAuthenticationAlgorithms.Count > 0 ? "" : Properties.Resources.NA), 1));
+                sb.Append(Utils.Indent(string.Format(Properties.Resources.AllowOnlySecureNetworks, allowOnlySecureNetworks ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
+                sb.Append(Utils.Indent(string.Format(Properties.Resources.AllowedAuthenticationAlgorithms, AllowedAuthenticationAlgorithms.Count > 0 ? "" : Properties.Resources.NA), 1));
                 foreach (int i in AllowedAuthenticationAlgorithms)
                 {
                     // Throws KeyNotFoundException for a code missing from the table; run
                     // validation first.
-                    sb.Append(Utils.Indenet(string.Format(Helper.Converters.AuthenticationValueToNameConverter.AuthenticationAlgorithmsDictionary[i]), 2));
+                    sb.Append(Utils.Indent(Helper.Converters.AuthenticationValueToNameConverter.AuthenticationAlgorithmsDictionary[i], 2));
                     
                 }
-                sb.Append(Utils.Indenet(string.Format(Properties.Resources.AllowedCipherAlgorithms, AllowedCipherAlgorithms.Count > 0 ? "" : Properties.Resources.NA), 1));
+                sb.Append(Utils.Indent(string.Format(Properties.Resources.AllowedCipherAlgorithms, AllowedCipherAlgorithms.Count > 0 ? "" : Properties.Resources.NA), 1));
                 foreach (int i in AllowedCipherAlgorithms)
                 {
-                    sb.Append(Utils.Indenet(string.Format(Helper.Converters.EncryptionValueToNameConverter.EncryptionAlgorithmsDictionary[i]), 2));
+                    sb.Append(Utils.Indent(Helper.Converters.EncryptionValueToNameConverter.EncryptionAlgorithmsDictionary[i], 2));
                     
                 }
             }
@@ -248,7 +248,7 @@ namespace DigitalFenceProfileEditor.Model
              return other.SSID == this.SSID;
         }
 
-        public bool IsValidWirlessData()
+        public bool IsValidWirelessData()
         {
             // Name and SSID must hold non-blank text, and both algorithm codes must be table keys.
             if (string.IsNullOrWhiteSpace(Name) || string.IsNullOrWhiteSpace(SSID)
@@ -266,13 +266,13 @@ namespace DigitalFenceProfileEditor.Model
         internal string GetSummary()
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(Utils.Indenet(string.Format(Properties.Resources.WirelessNetwork, Name), 2));
-            sb.Append(Utils.Indenet(string.Format(Properties.Resources.SSID, SSID), 3));
+            sb.Append(Utils.Indent(string.Format(Properties.Resources.WirelessNetwork, Name), 2));
+            sb.Append(Utils.Indent(string.Format(Properties.Resources.SSID, SSID), 3));
             // Indexes the tables directly and throws on an unknown code; validate before
             // summarizing.
-            sb.Append(Utils.Indenet(string.Format(Properties.Resources.SecurityType, Helper.Converters.AuthenticationValueToNameConverter.AuthenticationAlgorithmsDictionary[AuthenticationAlgorithm]), 3));
-            sb.Append(Utils.Indenet(string.Format(Properties.Resources.EncryptionType, Helper.Converters.EncryptionValueToNameConverter.EncryptionAlgorithmsDictionary[CipherAlgorithm]), 3));
-            sb.Append(Utils.Indenet(string.Format(Properties.Resources.SecureEnabled, SecurityEnabled), 3));
+            sb.Append(Utils.Indent(string.Format(Properties.Resources.SecurityType, Helper.Converters.AuthenticationValueToNameConverter.AuthenticationAlgorithmsDictionary[AuthenticationAlgorithm]), 3));
+            sb.Append(Utils.Indent(string.Format(Properties.Resources.EncryptionType, Helper.Converters.EncryptionValueToNameConverter.EncryptionAlgorithmsDictionary[CipherAlgorithm]), 3));
+            sb.Append(Utils.Indent(string.Format(Properties.Resources.SecureEnabled, SecurityEnabled), 3));
             return sb.ToString();
         }
     }
@@ -337,13 +337,13 @@ namespace DigitalFenceProfileEditor.Model
         internal string GetSummary()
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(Utils.Indenet(string.Format(Properties.Resources.AllowCheckDomainSuffix, allowCheck ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
+            sb.Append(Utils.Indent(string.Format(Properties.Resources.AllowCheckDomainSuffix, allowCheck ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
             if (allowCheck)
             {
-                sb.Append(Utils.Indenet(string.Format(Properties.Resources.DomainsSuffixList, SuffixList.Count > 0 ? "" : Properties.Resources.NA), 2));
+                sb.Append(Utils.Indent(string.Format(Properties.Resources.DomainsSuffixList, SuffixList.Count > 0 ? "" : Properties.Resources.NA), 2));
                 foreach (string item in SuffixList)
                 {
-                    sb.Append(Utils.Indenet(item, 3));
+                    sb.Append(Utils.Indent(item, 3));
                 }
             }
             return sb.ToString();
@@ -395,7 +395,7 @@ namespace DigitalFenceProfileEditor.Model
             {
                 if (!Utils.IsValidIPv4(item))
                 {
-                    msg = string.Format(Properties.Resources.InvalidDNS);
+                    msg = Properties.Resources.InvalidDNS;
                     return false;
                 }
             }
@@ -405,13 +405,13 @@ namespace DigitalFenceProfileEditor.Model
         internal string GetSummary()
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(Utils.Indenet(string.Format(Properties.Resources.AllowCheckDNSServers, allowCheck ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
+            sb.Append(Utils.Indent(string.Format(Properties.Resources.AllowCheckDNSServers, allowCheck ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1));
             if (allowCheck)
             {
-                sb.Append(Utils.Indenet(string.Format(Properties.Resources.DNSServersList, DNSList.Count > 0 ? "" : Properties.Resources.NA), 2));
+                sb.Append(Utils.Indent(string.Format(Properties.Resources.DNSServersList, DNSList.Count > 0 ? "" : Properties.Resources.NA), 2));
                 foreach (string item in DNSList)
                 {
-                    sb.Append(Utils.Indenet(item, 3));
+                    sb.Append(Utils.Indent(item, 3));
                 }
             }
             return sb.ToString();

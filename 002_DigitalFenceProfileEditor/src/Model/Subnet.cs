@@ -9,14 +9,14 @@ namespace DigitalFenceProfileEditor.Model
     /// </summary>
     public class Subnet
     {
-        private string network;
+        private string networkAddress;
         private string mask;
 
         [XmlElement(ElementName="NetworkAddress")]
         public string NetworkAddress
         {
-            get { return network; }
-            set { network = value; }
+            get { return networkAddress; }
+            set { networkAddress = value; }
         }
 
         [XmlElement(ElementName="Mask")]
@@ -49,7 +49,7 @@ namespace DigitalFenceProfileEditor.Model
 
         internal string GetSummary()
         {
-            return Utils.Indenet(String.Format(Properties.Resources.NetworkAddress, NetworkAddress) + String.Format(Properties.Resources.Mask, Mask), 3);
+            return Utils.Indent(String.Format(Properties.Resources.NetworkAddress, NetworkAddress) + String.Format(Properties.Resources.Mask, Mask), 3);
         }
     }
 }

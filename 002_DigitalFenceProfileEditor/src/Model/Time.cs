@@ -59,8 +59,8 @@ namespace DigitalFenceProfileEditor.Model
 		internal String GetSummary() 
 		{
 			// The summary shows whole minutes; for example 930 seconds prints as 15.
-			return Utils.Indenet(string.Format(Properties.Resources.PeriodicWake, periodicWakeEnabled ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1) +
-				(periodicWakeEnabled? Utils.Indenet(string.Format(Properties.Resources.S3SleepDuration, S3SleepDurationSeconds/60, Properties.Resources.S3SleepDurationUnit), 1) : "");
+			return Utils.Indent(string.Format(Properties.Resources.PeriodicWake, periodicWakeEnabled ? Properties.Resources.Enabled : Properties.Resources.Disabled), 1) +
+				(periodicWakeEnabled? Utils.Indent(string.Format(Properties.Resources.S3SleepDuration, S3SleepDurationSeconds/60, Properties.Resources.S3SleepDurationUnit), 1) : "");
 		}
 
         public bool IsValidTime(out String msg)

@@ -38,9 +38,9 @@ namespace UseEmbeddedAsseblies
             // The handler runs only for assemblies the runtime could not find on its own; it looks
             // for a resource named "<namespace>.Resources.<simple name>.dll", dropping the version
             // and culture parts of the requested name.
-            AppDomain.CurrentDomain.AssemblyResolve += (x, y) =>
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
             {
-                String dllName = y.Name.Split(',')[0] + ".dll";
+                String dllName = args.Name.Split(',')[0] + ".dll";
 
                 using (Stream s =
                     Assembly.GetExecutingAssembly().GetManifestResourceStream(string.Format("{0}.Resources.{1}", assemblyNamespace, dllName)))
@@ -65,8 +65,8 @@ namespace UseEmbeddedAsseblies
         /// Extract embedded resource into file.
         /// </summary>
         /// <param name="resource">Full path to the resource (including namespace!)</param>
-        /// <param name="full_path">Full path to the target file.</param>
-        internal static void ExtractResourceToFile(string resource, string full_path)
+        /// <param name="fullPath">Full path to the target file.</param>
+        internal static void ExtractResourceToFile(string resource, string fullPath)
         {
             // PathTooLongException derives from IOException, so its catch must stay before the
             // IOException one or every path error would be reported as CanNotWriteFile.
@@ -82,7 +82,7 @@ namespace UseEmbeddedAsseblies
                     // Now we have the stream, let's make sure that we have enough space:
                     try
                     {
-                        string driveName = Path.GetPathRoot(full_path);
+                        string driveName = Path.GetPathRoot(fullPath);
                         // Path.GetPathRoot gives a root like "C:\", which matches DriveInfo.Name; for
                         // a relative or UNC path First throws and the free space check is skipped.
                         DriveInfo targetDrive = DriveInfo.GetDrives().Where(d => d.Name == driveName).First();
@@ -102,18 +102,18 @@ namespace UseEmbeddedAsseblies
                         // Bah.. exception has occured, how very sad. Let's just hope it will work out anyways.
                     }
 
-                    var writer = new byte[stream.Length];
-                    stream.Read(writer, 0, (int)stream.Length);
+                    var content = new byte[stream.Length];
+                    stream.Read(content, 0, (int)stream.Length);
                     // A hidden file left by an earlier extraction cannot be written over, so it is
                     // made normal first.
-                    if (File.Exists(full_path))
+                    if (File.Exists(fullPath))
                     {
-                        File.SetAttributes(full_path, FileAttributes.Normal);
+                        File.SetAttributes(fullPath, FileAttributes.Normal);
                     }
-                    File.WriteAllBytes(full_path, writer);
+                    File.WriteAllBytes(fullPath, content);
 
                     // mark file as hidden
-                    File.SetAttributes(full_path, FileAttributes.Hidden);
+                    File.SetAttributes(fullPath, FileAttributes.Hidden);
                 }
             }
             catch (PathTooLongException e)

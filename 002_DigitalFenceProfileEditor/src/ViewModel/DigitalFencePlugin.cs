@@ -142,7 +142,7 @@ namespace DigitalFenceProfileEditor.ViewModel
             {
                 // Schema validation runs first, so a malformed document is reported as
                 // InvalidProfileException before any deserialization is tried.
-                this.IsXMLValidProfile(profile);
+                this.ValidateXmlProfile(profile);
             }
             catch (XmlSchemaValidationException ex)
             {
@@ -157,9 +157,9 @@ namespace DigitalFenceProfileEditor.ViewModel
                 {
                     // This first parse only supplies the version check; the model is not touched
                     // until the version is accepted.
-                    Management coll = Management.Create(profile);
+                    Management management = Management.Create(profile);
 
-                    string profileVersion = coll.PluginVersion;
+                    string profileVersion = management.PluginVersion;
                     // Profiles stamped with a newer version than this assembly are refused; equal
                     // or older ones load. The string must parse as a Version or the constructor
                     // throws.
@@ -333,7 +333,7 @@ namespace DigitalFenceProfileEditor.ViewModel
         /// Determines if an xml document is valid profile xml according to our schema
         /// </summary>
         /// <param name="xmlDoc">The profile document to validate</param>
-        private void IsXMLValidProfile(XmlDocument xmlDoc)
+        private void ValidateXmlProfile(XmlDocument xmlDoc)
         {
             // The schema is read from resources again on every call and added to the document's
             // own schema set, so calling this on the same document more than once adds the schema

@@ -39,7 +39,7 @@ namespace DigitalFenceProfileEditor.ViewModel
                     view.ShowDialog();
                     // Add does not set IsProfileChanged here; the string is rewritten from the
                     // collection whether or not anything was added.
-                    DeserializeSSIDBlackList();
+                    SerializeSSIDBlackList();
                 });
             }
         }
@@ -65,13 +65,13 @@ namespace DigitalFenceProfileEditor.ViewModel
                     view.ShowDialog();
                     // Edited strings are replaced inside the collection, so it is repopulated to
                     // make bound views redraw.
-                    var ObserverCollection = new ObservableCollection<string>(SSIDBlacklistCollection);
+                    var copy = new ObservableCollection<string>(SSIDBlacklistCollection);
                     SSIDBlacklistCollection.Clear();
-                    foreach (var item in ObserverCollection)
+                    foreach (var item in copy)
                     {
                         SSIDBlacklistCollection.Add(item);
                     }
-                    DeserializeSSIDBlackList();
+                    SerializeSSIDBlackList();
                 },
                 c => SSIDBlacklistCollection.Contains(this.SelectedSSID));
             }
@@ -91,7 +91,7 @@ namespace DigitalFenceProfileEditor.ViewModel
                     }
                     // Runs even when nothing was removed, keeping the model string in step with
                     // the collection.
-                    DeserializeSSIDBlackList();
+                    SerializeSSIDBlackList();
                 },
                 c => SSIDBlacklistCollection.Contains(this.SelectedSSID));
             }
@@ -134,14 +134,14 @@ namespace DigitalFenceProfileEditor.ViewModel
         public SSIDBlackListControlViewModel(Network networkModel)
         {
             this.model = networkModel;
-            SerializeSSIDBlackList();
+            DeserializeSSIDBlackList();
         }
 
         /// <summary>
         /// Joins entries with '|', e.g. ["A","B","C"] becomes "A|B|C"; an empty collection yields
         /// an empty string. Each step goes through the setter and raises a change.
         /// </summary>
-        private void DeserializeSSIDBlackList()
+        private void SerializeSSIDBlackList()
         {
             this.SSIDBlacklist = string.Empty;
 
@@ -160,7 +160,7 @@ namespace DigitalFenceProfileEditor.ViewModel
         /// Splits the model string on '|'; an SSID that contains '|' therefore comes back as two
         /// entries, and a null or empty string gives an empty list.
         /// </summary>
-        private void SerializeSSIDBlackList()
+        private void DeserializeSSIDBlackList()
         {
             string[] ssids = null;
 

@@ -54,7 +54,7 @@ namespace DigitalFenceProfileEditor.ViewModel
                         {
                             // Only a filled, valid entry is inserted, so a cancelled dialog adds
                             // nothing.
-                            if (tmpWorkWirelessNetwork.IsValidWirlessData() && !WorkWirelessNetwork.Contains(tmpWorkWirelessNetwork))
+                            if (tmpWorkWirelessNetwork.IsValidWirelessData() && !WorkWirelessNetwork.Contains(tmpWorkWirelessNetwork))
                             {
                                 WorkWirelessNetwork.Insert(0, tmpWorkWirelessNetwork);
                                 DigitalFencePluginModel.IsProfileChanged = true;
