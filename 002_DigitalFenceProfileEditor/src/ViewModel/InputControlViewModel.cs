@@ -17,7 +17,7 @@ namespace DigitalFenceProfileEditor.ViewModel
         protected string inputHeader;
 
         /// <summary> is an edit operation flag</summary>
-        protected bool isEditMod;
+        protected bool isEditMode;
 
         /// <summary> The candidate for edit</summary>
         protected string candidateForEdit;
@@ -48,7 +48,7 @@ namespace DigitalFenceProfileEditor.ViewModel
                             // New entries go to the top of the list; in edit mode the position of
                             // the original entry is used instead.
                             int insertPosition = 0;
-                            if (this.isEditMod)
+                            if (this.isEditMode)
                             { // remove original and insert edited at the same position
                                 // The index is taken before Remove, so the edited value lands in
                                 // the original slot, e.g. editing item 2 of 4 puts the new value
@@ -136,7 +136,7 @@ namespace DigitalFenceProfileEditor.ViewModel
                 // so a null candidate behaves like an add.
                 if (!value.IsNullOrEmptyOrWhiteSpace())
                 {
-                    this.isEditMod = true;
+                    this.isEditMode = true;
                 }
 
                 // The edit box starts out holding the current value.
