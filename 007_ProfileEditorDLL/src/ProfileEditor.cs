@@ -56,7 +56,7 @@ namespace ProfileEditorDLL
       {
         const string RecentFilesFile = "recentfiles.xml";
         // The file sits beside the entry assembly, not beside this library.
-        string recentFilesFileLocation = Path.Combine(GetExecutingAssembly(), RecentFilesFile);
+        string recentFilesFileLocation = Path.Combine(GetEntryAssemblyFolder(), RecentFilesFile);
 
         if (File.Exists(recentFilesFileLocation))
         {
@@ -142,7 +142,7 @@ namespace ProfileEditorDLL
     /// <summary>
     /// Returns the folder of the entry assembly.
     /// </summary>
-    private string GetExecutingAssembly()
+    private string GetEntryAssemblyFolder()
     {
       return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
     }

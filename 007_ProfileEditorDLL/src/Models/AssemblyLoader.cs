@@ -35,7 +35,7 @@ namespace ProfileEditorDLL.Models
             return Assembly.ReflectionOnlyLoad(rawAssembly);
         }
 
-        internal static Assembly resolve(object sender, ResolveEventArgs args)
+        internal static Assembly Resolve(object sender, ResolveEventArgs args)
         {
             // Falls back to the Plugins folder beside the entry assembly when FolderPath is unset.
             string folderPath = string.IsNullOrEmpty(FolderPath) ? Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Plugins") : FolderPath;

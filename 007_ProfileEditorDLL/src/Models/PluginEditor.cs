@@ -42,9 +42,8 @@ namespace ProfileEditorDLL.Models {
             var editor = obj as PluginEditor;
             /* We will assume plugins in same directory are same */
 
-            bool result = (Path.GetDirectoryName(editor.DllPath) == Path.GetDirectoryName(this.DllPath)) ||
+            return (Path.GetDirectoryName(editor.DllPath) == Path.GetDirectoryName(this.DllPath)) ||
                    ( (editor.Valid && this.Valid) && editor.Editor.Solution.Equals(this.Editor.Solution) );
-            return result;
         }
 
         internal void Init(){

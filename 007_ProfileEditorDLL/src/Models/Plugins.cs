@@ -229,7 +229,7 @@ namespace ProfileEditorDLL.Models
 
                 PluginEditor pluginEditor = new PluginEditor()
                 {
-                    Editor = CreatePluginInsance(GetPluginEditor(pluginPath, newDomain)),
+                    Editor = CreatePluginInstance(GetPluginEditor(pluginPath, newDomain)),
                     DllPath = pluginPath,
                     Domain = newDomain,
                     Valid = true
@@ -367,7 +367,7 @@ namespace ProfileEditorDLL.Models
             // The old editor instance is not reused. The type is loaded again from the copied DLL
             // in a fresh domain.
             plugin.Domain = AppDomain.CreateDomain(newDomainName, null, setup);
-            plugin.Editor = CreatePluginInsance(GetPluginEditor(plugin.DllPath, plugin.Domain));
+            plugin.Editor = CreatePluginInstance(GetPluginEditor(plugin.DllPath, plugin.Domain));
         }
 
         private static Type GetPluginEditor(string pathToDll, AppDomain domain)
@@ -383,41 +383,41 @@ namespace ProfileEditorDLL.Models
 
             // Returning an Assembly across the domain boundary makes the current domain resolve it
             // by name too, so the resolver is hooked here for that call.
-            AppDomain.CurrentDomain.AssemblyResolve += AssemblyLoader.resolve;
+            AppDomain.CurrentDomain.AssemblyResolve += AssemblyLoader.Resolve;
 
             // Static fields are per domain, so this governs resolution in the current domain.
             AssemblyLoader.FolderPath = Path.GetDirectoryName(pathToDll);
 
-            Type interfaceType = null;
+            Type editorType = null;
             try
             {
                 Assembly assembly = loader.GetAssembly(pathToDll);
-                Type[] tmp = assembly.GetTypes();
+                Type[] types = assembly.GetTypes();
 
                 // The first type implementing the interface is taken. Type order is not defined,
                 // so one implementation per DLL is expected.
-                interfaceType = tmp.Where(x => typeof(IPluginEditor_1_0).IsAssignableFrom(x.UnderlyingSystemType)).FirstOrDefault();
+                editorType = types.Where(x => typeof(IPluginEditor_1_0).IsAssignableFrom(x.UnderlyingSystemType)).FirstOrDefault();
             }
             catch (System.Reflection.ReflectionTypeLoadException exc)
             {
-                Type[] tmp = exc.Types;
+                Type[] types = exc.Types;
 
-                interfaceType = tmp.Where(x => x != null && typeof(IPluginEditor_1_0).IsAssignableFrom(x.UnderlyingSystemType)).FirstOrDefault();
+                editorType = types.Where(x => x != null && typeof(IPluginEditor_1_0).IsAssignableFrom(x.UnderlyingSystemType)).FirstOrDefault();
 
-                if (interfaceType != null)
+                if (editorType != null)
                     throw exc;
             }
             finally
             {
                 // Unhooked on failure too, so a failed plugin leaves no handler behind.
-                AppDomain.CurrentDomain.AssemblyResolve -= AssemblyLoader.resolve;
+                AppDomain.CurrentDomain.AssemblyResolve -= AssemblyLoader.Resolve;
             }
 
-            if (interfaceType == null)
+            if (editorType == null)
             {
                 throw new Exception(Properties.Resources.NotIProfileEditor);
             }
-            return interfaceType;
+            return editorType;
         }
 
         private static void CheckFileSignedWithIntelCert(string path, AppDomain domain)
@@ -429,7 +429,7 @@ namespace ProfileEditorDLL.Models
                 loaderType.FullName
             );
 
-            AppDomain.CurrentDomain.AssemblyResolve += AssemblyLoader.resolve;
+            AppDomain.CurrentDomain.AssemblyResolve += AssemblyLoader.Resolve;
 
             AssemblyLoader.FolderPath = Path.GetDirectoryName(path);
 
@@ -441,19 +441,18 @@ namespace ProfileEditorDLL.Models
             }
             finally
             {
-                AppDomain.CurrentDomain.AssemblyResolve -= AssemblyLoader.resolve;
+                AppDomain.CurrentDomain.AssemblyResolve -= AssemblyLoader.Resolve;
             }
 
 
             safeCode.ValidateReferencedAssembliesSignature(assembly, Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), 0, path, false);
         }
 
-        private static IPluginEditor_1_0 CreatePluginInsance(Type pluginType)
+        private static IPluginEditor_1_0 CreatePluginInstance(Type pluginType)
         {
             // Requires a public parameterless constructor. The instance is created in the calling
             // domain.
-            IPluginEditor_1_0 tmp = (IPluginEditor_1_0)Activator.CreateInstance(pluginType);
-            return tmp;
+            return (IPluginEditor_1_0)Activator.CreateInstance(pluginType);
         }
     }
 }

@@ -20,12 +20,12 @@ namespace UseEmbeddedAsseblies
       // The handler runs only for assemblies the runtime cannot find by itself. Returning null
       // lets that normal load failure go ahead.
       currentDomain.AssemblyResolve +=
-        (x, y) =>
+        (sender, args) =>
         {
           // The requested name is a full display name such as "one, Version=..., Culture=...".
           // Only the part before the first comma is kept, so it maps to the resource
           // "<namespace>.Resources.one.dll".
-          string dllName = y.Name.Split(',')[0] + ".dll";
+          string dllName = args.Name.Split(',')[0] + ".dll";
           using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(string.Format("{0}.Resources.{1}", assemblyNamespace, dllName)))
           {
             if (stream == null)
@@ -44,7 +44,7 @@ namespace UseEmbeddedAsseblies
     /// Writes an embedded resource to a hidden file. Failures surface as ExtractResultException
     /// carrying an ExtractResult code.
     /// </summary>
-    internal static void ExtractResourceToFile(string resource, string full_path)
+    internal static void ExtractResourceToFile(string resource, string fullPath)
     {
       try
       {
@@ -57,7 +57,7 @@ namespace UseEmbeddedAsseblies
           DriveInfo info = null;
           try
           {
-            string driveName = Path.GetPathRoot(full_path);
+            string driveName = Path.GetPathRoot(fullPath);
             // The free-space check is best effort. If no drive matches the path root, the error is
             // swallowed below and the write still happens. Only the DiskFull result is rethrown.
             info = DriveInfo.GetDrives().Where(d => d.Name == driveName).First();
@@ -76,12 +76,12 @@ namespace UseEmbeddedAsseblies
           resourceToSave.Read(contents, 0, (int)resourceToSave.Length);
           // A hidden file left by an earlier extraction cannot be written over, so it is made
           // normal first.
-          if (File.Exists(full_path))
+          if (File.Exists(fullPath))
           {
-            File.SetAttributes(full_path, FileAttributes.Normal);
+            File.SetAttributes(fullPath, FileAttributes.Normal);
           }
-          File.WriteAllBytes(full_path, contents);
-          File.SetAttributes(full_path, FileAttributes.Hidden);
+          File.WriteAllBytes(fullPath, contents);
+          File.SetAttributes(fullPath, FileAttributes.Hidden);
         }
       }
       catch (PathTooLongException e)

@@ -116,10 +116,10 @@ namespace ProfileEditorDLL.ViewModels
                 };
             ViewModelEventAggregator.OnRefreshList += RefreshPlugins;
 
-            ThreadInvoker ti = new ThreadInvoker();
+            ThreadInvoker threadInvoker = new ThreadInvoker();
             // Loading runs off the UI thread. Work that touches bound collections goes back
             // through the dispatcher.
-            ti.RunInBGThread(Resources.LoadingPlugins, () =>
+            threadInvoker.RunInBGThread(Resources.LoadingPlugins, () =>
             {
                 try
                 {
@@ -227,10 +227,10 @@ namespace ProfileEditorDLL.ViewModels
                 // first.
                 return new RelayCommand(x =>
                 {
-                    ThreadInvoker ti = new ThreadInvoker();
+                    ThreadInvoker threadInvoker = new ThreadInvoker();
                     // The save prompt and the profile load run on a background thread. Only the
                     // file dialog is marshalled to the UI.
-                    ti.RunInBGThread(Resources.OpeningProfile, () =>
+                    threadInvoker.RunInBGThread(Resources.OpeningProfile, () =>
                     {
                         // Check if the actual configuration has changes, and save it if needed. While
                         // plugins are still loading nothing is selected and there is nothing to save.
@@ -270,8 +270,8 @@ namespace ProfileEditorDLL.ViewModels
             {
                 return new RelayCommand(x =>
                 {
-                    ThreadInvoker ti = new ThreadInvoker();
-                    ti.RunInBGThread(Resources.ClosingProfile, () =>
+                    ThreadInvoker threadInvoker = new ThreadInvoker();
+                    threadInvoker.RunInBGThread(Resources.ClosingProfile, () =>
                     {
                         PluginEditorViewModel.SaveResult saveResult = PluginEditorViewModel.SaveResult.Canceled;
                         // With nothing selected there is nothing to save, so the app exits at
@@ -304,8 +304,8 @@ namespace ProfileEditorDLL.ViewModels
                 return new RelayCommand(x =>
                     {
                         // Show info dialog
-                        string fStr = Resources.Info.Replace("@0@", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
-                        Info.ShowInfo(fStr, Resources.ProfileEditorInfo);
+                        string info = Resources.Info.Replace("@0@", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
+                        Info.ShowInfo(info, Resources.ProfileEditorInfo);
                     });
             }
         }
@@ -384,8 +384,8 @@ namespace ProfileEditorDLL.ViewModels
                         // This runs on the UI thread, so the dialogs below are shown directly.
                         if (saveResult != PluginEditorViewModel.SaveResult.Canceled && saveResult != PluginEditorViewModel.SaveResult.Error)
                         {
-                            System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog { RootFolder = Environment.SpecialFolder.Desktop };
-                            var dialogResult = fbd.ShowDialog();
+                            System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog { RootFolder = Environment.SpecialFolder.Desktop };
+                            var dialogResult = folderDialog.ShowDialog();
                             if (dialogResult != System.Windows.Forms.DialogResult.OK)
                             {
                                 return; // show app
@@ -393,14 +393,14 @@ namespace ProfileEditorDLL.ViewModels
 
                             try
                             {
-                                bool? ok = CheckDirectorySize(fbd);
+                                bool? ok = CheckDirectorySize(folderDialog);
                                 // A null answer counts as a refusal.
                                 if (!ok.GetValueOrDefault() || !ok.HasValue)
                                 {
                                     return;
                                 }
 
-                                this.ImportPlugin(fbd.SelectedPath);
+                                this.ImportPlugin(folderDialog.SelectedPath);
                             }
                             catch (Exception ex)
                             {
@@ -408,7 +408,7 @@ namespace ProfileEditorDLL.ViewModels
 
                                 // Failures from the size check or the import are reported with the
                                 // folder name.
-                                MessageBoxView.Error(Resources.MessageBoxTitle, string.Format(Resources.FailedToImport, Path.GetFileName(fbd.SelectedPath), errMsg), true);
+                                MessageBoxView.Error(Resources.MessageBoxTitle, string.Format(Resources.FailedToImport, Path.GetFileName(folderDialog.SelectedPath), errMsg), true);
                             }
                         }
                     });
@@ -444,14 +444,14 @@ namespace ProfileEditorDLL.ViewModels
                     // aborts the import through the catch below.
                     if (p.Editor.Solution.Equals(plugin.Editor.Solution))
                     {
-                        Version oldVs = existingPlugin.GetVersion();
-                        Version iVs = plugin.Editor.GetVersion();
-                        if (oldVs == null || iVs == null)
+                        Version existingVersion = existingPlugin.GetVersion();
+                        Version importedVersion = plugin.Editor.GetVersion();
+                        if (existingVersion == null || importedVersion == null)
                         {
                             throw new Exception(Resources.VersionNull);
                         }
 
-                        msg += string.Format(Resources.ImportExistingPlugin, existingPlugin.Solution.Title, oldVs.ToString(), iVs.ToString()) + Environment.NewLine;
+                        msg += string.Format(Resources.ImportExistingPlugin, existingPlugin.Solution.Title, existingVersion.ToString(), importedVersion.ToString()) + Environment.NewLine;
                         displayMessage = true;
                     }
                     else if (Path.GetDirectoryName(p.DllPath).Equals(Path.GetDirectoryName(plugin.DllPath)))
@@ -549,17 +549,17 @@ namespace ProfileEditorDLL.ViewModels
         /// <summary>
         /// Checks if the selected plugin directory is safe to import.
         /// </summary>
-        private static bool? CheckDirectorySize(System.Windows.Forms.FolderBrowserDialog fbd)
+        private static bool? CheckDirectorySize(System.Windows.Forms.FolderBrowserDialog folderDialog)
         {
             bool? res = true;
             // Sums every file in all subfolders. An unreadable subfolder throws, and the caller
             // reports it as a failed import.
-            long sum = Directory.GetFiles(fbd.SelectedPath, "*", SearchOption.AllDirectories).Sum(t => new FileInfo(t).Length);
+            long sum = Directory.GetFiles(folderDialog.SelectedPath, "*", SearchOption.AllDirectories).Sum(t => new FileInfo(t).Length);
 
             // about 10 MB
             if (sum >= 10485760)
             {
-                var msg = string.Format(Resources.AreYouSureThisIsTheFolder);
+                var msg = Resources.AreYouSureThisIsTheFolder;
                 MessageBoxView.Ask(Resources.MessageBoxTitle, msg, dres => res = dres, true);
             }
 
