@@ -214,7 +214,7 @@ namespace ProfileEditorDLL.ViewModels
 
         /// <summary>
         /// Validation runs first, so an invalid profile throws and is never returned. Both calls
-        /// share one 5-unit timeout.
+        /// share one ValidateTimeout.
         /// </summary>
         internal XmlDocument GetProfile()
         {
@@ -224,7 +224,7 @@ namespace ProfileEditorDLL.ViewModels
             {
                 PluginInterface.ValidateProfile();
                 result = PluginInterface.GetProfile();
-            }, 5);
+            }, PluginEditor.ValidateTimeout);
 
             return result;
         }
@@ -239,11 +239,11 @@ namespace ProfileEditorDLL.ViewModels
             // otherwise it loads a new instance.
             if (PluginInterface == null || !PluginInterface.Solution.PluginGuid.Equals(solutionGuid))
             {
-                PluginInterface = LoadPluginInt(solutionGuid);
+                PluginInterface = FindLoadedPlugin(solutionGuid);
             }
         }
 
-        private IPluginEditor_1_0 LoadPluginInt(Guid solutionGuid)
+        private IPluginEditor_1_0 FindLoadedPlugin(Guid solutionGuid)
         {
             IPluginEditor_1_0 plugin = Plugins.GetPlugin(solutionGuid);
 

@@ -192,7 +192,7 @@ namespace ProfileEditorDLL.ViewModels
                                     // Validation runs off the UI thread so the modal overlay can
                                     // show while it works; a timeout or a validation exception
                                     // keeps the window open.
-                                    new ThreadInvoker().RunWithTimeout(() => { _plugin.ValidateProfile(); }, 5);
+                                    new ThreadInvoker().RunWithTimeout(() => { _plugin.ValidateProfile(); }, PluginEditor.ValidateTimeout);
                                     // Put on queue of dispatcher thread to close the window
                                     dispatcher.Invoke((Action)(() =>
                                     {
