@@ -134,9 +134,9 @@ namespace DigitalFenceProfileEditor.ViewModel
                     // so bound views redraw entries that changed in place.
                     ObservableCollection<string> newCollection = new ObservableCollection<string>(this.DNSList);
                     this.DNSList.Clear();
-                    foreach (string suffix in newCollection)
+                    foreach (string server in newCollection)
                     {
-                        this.DNSList.Add(suffix);
+                        this.DNSList.Add(server);
                     }
                 },
                     c => this.AllowCheck && this.DNSList.Contains(this.SelectedDNS));

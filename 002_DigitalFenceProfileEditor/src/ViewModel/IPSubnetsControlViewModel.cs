@@ -89,9 +89,9 @@ namespace DigitalFenceProfileEditor.ViewModel
                    view.ShowDialog();
                    // Subnet edits in place raise no collection change, so the list is rebuilt item
                    // by item to force bound views to refresh the edited row.
-                   var ObserverCollection = new ObservableCollection<Subnet>(SubnetsList);
+                   var copy = new ObservableCollection<Subnet>(SubnetsList);
                    SubnetsList.Clear();
-                   foreach (var item in ObserverCollection)
+                   foreach (var item in copy)
                    {
                        SubnetsList.Add(item);
                    }

@@ -114,9 +114,9 @@ namespace DigitalFenceProfileEditor.ViewModel
                     {
                         // Rebuilds the list to refresh rows after in-place edits, then clears the
                         // selection.
-                        var ObserverCollection = new ObservableCollection<WirelessData>(WorkWirelessNetwork);
+                        var copy = new ObservableCollection<WirelessData>(WorkWirelessNetwork);
                         WorkWirelessNetwork.Clear();
-                        foreach (var item in ObserverCollection)
+                        foreach (var item in copy)
                         {
                             WorkWirelessNetwork.Add(item);
                         }
