@@ -33,11 +33,10 @@ namespace DigitalFenceProfileEditor.Model
             PluginVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
 
-        internal static Management Create(XmlDocument DFXML)
+        internal static Management Create(XmlDocument document)
         {
             // The caller gets whatever Utils.Deserialize yields; no validation happens here.
-            Management management = Utils.Deserialize<Management>(DFXML);
-            return management;
+            return Utils.Deserialize<Management>(document);
         }
     }
 }

@@ -23,16 +23,15 @@ namespace DigitalFenceProfileEditor.View
             else
             {
                 // For standalone
-                Window owner = null;
-                owner = Application.Current.MainWindow;
+                Window owner = Application.Current.MainWindow;
                 if (owner != null)
                 {
                     this.Owner = owner;
                     // ActualWidth and ActualHeight are still 0 before layout, so this places the
                     // top-left corner at the owner's centre; CenterOwner below governs the final
                     // position.
-                    this.Left = (double)owner.Left + (owner.Width - this.ActualWidth) / 2.0;
-                    this.Top = (double)owner.Top + (owner.Height - this.ActualHeight) / 2.0;
+                    this.Left = owner.Left + (owner.Width - this.ActualWidth) / 2.0;
+                    this.Top = owner.Top + (owner.Height - this.ActualHeight) / 2.0;
                 }
             }
             this.WindowStartupLocation = WindowStartupLocation.CenterOwner;

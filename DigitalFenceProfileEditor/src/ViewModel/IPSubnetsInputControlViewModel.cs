@@ -42,12 +42,12 @@ namespace DigitalFenceProfileEditor.ViewModel
                 {
                     // Looks for any entry with the same mask and address before the candidate is
                     // written, so an edit that leaves the values unchanged finds the candidate itself.
-                    var currentSubnet = this.SubnetsList.Where(wd => wd.Mask == this.Mask && wd.NetworkAddress == this.NetworkAddress).FirstOrDefault();
+                    var existingSubnet = this.SubnetsList.Where(subnet => subnet.Mask == this.Mask && subnet.NetworkAddress == this.NetworkAddress).FirstOrDefault();
 
                     // Only values that no entry holds yet are written; a new subnet is inserted at
                     // the top of the list, an edited one changes in place. An exact duplicate of an
                     // existing entry is silently dropped.
-                    if (currentSubnet == null)
+                    if (existingSubnet == null)
                     {
                         this.CandidateSubnet.Mask = this.Mask;
                         this.CandidateSubnet.NetworkAddress = this.NetworkAddress;

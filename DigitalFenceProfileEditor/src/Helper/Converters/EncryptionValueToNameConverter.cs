@@ -43,10 +43,10 @@ namespace DigitalFenceProfileEditor.Helper.Converters
                 throw new FormatException();
             }
 
-            string message = value as string;
+            string name = value as string;
             foreach (KeyValuePair<int, string> item in EncryptionAlgorithmsDictionary)
             {
-                if (message == item.Value)
+                if (name == item.Value)
                 {
                     return item.Key;
                 }
