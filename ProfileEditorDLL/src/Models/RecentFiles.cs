@@ -75,9 +75,9 @@ namespace ProfileEditorDLL.Models
   [DataContract]
   class SolutionRecentFiles
   {
-    internal SolutionRecentFiles(Guid _CurrentRunningPlugin)
+    internal SolutionRecentFiles(Guid solution)
     {
-      Solution = _CurrentRunningPlugin;
+      Solution = solution;
       RecentFiles = new List<RecentFile>();
     }
 
