@@ -309,22 +309,22 @@ namespace Intel.DigitalFenceService
         private void AddIntelITInitialSettings()
         {
             #region IT settings
-            WirelessData data1 = new WirelessData("TSNOfficeWLAN",
+            WirelessData onConnectNetwork = new WirelessData("TSNOfficeWLAN",
                 "On Connect v2.1",
                 true,
                 Dot11AuthenticationAlgorithm.Wpa,
                 Dot11CipherAlgorithm.CCMP);
 
 
-            WirelessData data2 = new WirelessData("RSN2OfficeWLAN",
+            WirelessData primaryNetwork = new WirelessData("RSN2OfficeWLAN",
                "Primary WLAN Voice-Data v2",
                true,
                Dot11AuthenticationAlgorithm.Wpa,
                Dot11CipherAlgorithm.CCMP);
 
             List<WirelessData> workWireless = new List<WirelessData>();
-            workWireless.Add(data1);
-            workWireless.Add(data2);
+            workWireless.Add(onConnectNetwork);
+            workWireless.Add(primaryNetwork);
 
             IConfigurationSource source = new RegistryConfigurationSource(COMPANY_NAME, PRODUCT_NAME);
             ConfigurationProvider provider = new ConfigurationProvider(source);
